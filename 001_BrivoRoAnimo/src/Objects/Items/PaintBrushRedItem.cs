@@ -1,0 +1,19 @@
+#region Using Directives
+
+
+#endregion
+
+namespace BrivoRo.Animo.Objects.Items
+{
+	public class PaintBrushRedItem : PaintBrushItem
+	{
+		/// <summary>
+		/// Selects the paint that PaintBrushItem.StartUsing creates.
+		/// </summary>
+		public override TypeIds GetPaintTypeId()
+		{
+			return TypeIds.PaintRed;
+		}
+
+	}
+}

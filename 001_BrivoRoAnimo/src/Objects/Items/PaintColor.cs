@@ -1,0 +1,11 @@
+namespace BrivoRo.Animo.Objects.Items
+{
+    public enum PaintColor
+    {
+        /// <summary>
+        /// Blue is the default colour.
+        /// </summary>
+        Blue,
+        Red
+    }
+}

@@ -1,0 +1,11 @@
+namespace BrivoRo.Animo.Objects.Items
+{
+    public enum SproutInteractions
+    {
+        /// <summary>
+        /// Happens if agent moves away.
+        /// </summary>
+        MakeGrow,
+        Destroy
+    }
+}

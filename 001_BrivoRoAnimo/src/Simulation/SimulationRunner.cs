@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using BrivoRo.Animo.Grid;
+using BrivoRo.Animo.Numerics;
+using BrivoRo.Animo.Objects;
+using BrivoRo.Animo.Simulation.Intents;
+using BrivoRo.Animo.Tools;
+
+namespace BrivoRo.Animo.Simulation
+{
+	public class SimulationRunner
+	{
+		public SimulationRunner(VoxelGrid grid)
+		{
+			_grid = grid;
+		}
+
+		/// <summary>
+		/// Events are cleared after intents are gathered but before any executes. Only events
+		/// raised during execution survive the step.
+		/// </summary>
+		public void Simulate()
+		{
+			PrepareSimulationStep();
+			_grid.PendingEvents.Clear();
+			PerformSimulationStep();
+		}
+
+		private void PrepareSimulationStep()
+		{
+			using (PooledList<GridObject> pooledList = PooledList<GridObject>.Acquire())
+			{
+				List<GridObject> list = pooledList.List;
+				_grid.GetObjects(list, null);
+				// Characters come first, then items, then resolutions, then everything else.
+				// Within a priority bucket the intents are queued in this order, and then run in
+				// that order.
+				list.Sort(new Comparison<GridObject>(PrioritySorter));
+				foreach (GridObject gridObject in list)
+				{
+					if (!gridObject.IsDestroyed)
+					{
+						// Every live object is reset before any intent is calculated, so no
+						// CalculateIntent sees state left over from the previous step.
+						gridObject.Reset();
+					}
+				}
+				foreach (GridObject gridObject2 in list)
+				{
+					if (!gridObject2.IsDestroyed)
+					{
+						TryAddIntent(gridObject2.CalculateIntent());
+					}
+				}
+			}
+		}
+
+		private static int PrioritySorter(GridObject a, GridObject b)
+		{
+			return GetSortPriority(a).CompareTo(GetSortPriority(b));
+		}
+
+		private void PerformSimulationStep()
+		{
+			List<GridObject> list = new List<GridObject>();
+			while (_intentBuffer.Count != 0)
+			{
+				// SortedDictionary yields the lowest priority number first, so priority 0 (moves)
+				// resolves before 1000 and 2000.
+				HashSet<Intent> value = _intentBuffer.First<KeyValuePair<int, HashSet<Intent>>>().Value;
+				// The bucket is copied because executing or removing intents changes the live set
+				// while this loop runs.
+				_tieCache.AddRange(value);
+				foreach (List<Intent> list2 in _intentsByPosition.Values)
+				{
+					list2.Clear();
+					_intentListPool.Recycle(list2);
+				}
+				_intentsByPosition.Clear();
+				foreach (Intent intent in _tieCache)
+				{
+					foreach (Vector3Int key in intent.Positions)
+					{
+						List<Intent> list3;
+						if (!_intentsByPosition.TryGetValue(key, out list3))
+						{
+							list3 = _intentListPool.Lease();
+							_intentsByPosition.Add(key, list3);
+						}
+						list3.Add(intent);
+					}
+				}
+				// Conflicts are recomputed for each intent from the position map built for this
+				// bucket. Two intents that share any cell each see the other as a conflict.
+				foreach (Intent intent2 in _tieCache)
+				{
+					_conflicts.Clear();
+					foreach (Vector3Int key2 in intent2.Positions)
+					{
+						List<Intent> list4 = _intentsByPosition[key2];
+						if (list4.Count > 1)
+						{
+							foreach (Intent intent3 in list4)
+							{
+								if (intent3 != intent2)
+								{
+									_conflicts.Add(intent3);
+								}
+							}
+						}
+					}
+					try
+					{
+						if (_conflicts.Count != 0)
+						{
+							intent2.Source.HandleConflict(_conflicts, intent2, list);
+						}
+						else
+						{
+							intent2.Source.ExecuteIntent(intent2, list);
+						}
+					}
+					catch (Exception exception)
+					{
+						// One failing intent is logged and the rest of the step continues.
+						AnimoLogger.LogException(exception);
+					}
+					// Objects the handler reports as affected lose their queued intent and
+					// recalculate it. They only recalculate if that intent was still pending, so
+					// an object already resolved this step does not act twice.
+					// _intentBySource[obj] throws if obj had no intent.
+					foreach (GridObject obj in list)
+					{
+						bool flag = RemoveIntent(_intentBySource[obj]);
+						if (flag)
+						{
+							TryAddIntent(obj.CalculateIntent());
+						}
+					}
+					list.Clear();
+					// This removal also disposes the intent. If the handler already removed it,
+					// the call simply returns false.
+					RemoveIntent(intent2);
+				}
+				_tieCache.Clear();
+			}
+			_conflicts.Clear();
+			_intentBuffer.Clear();
+			_intentBySource.Clear();
+			foreach (Character character in _grid.Characters)
+			{
+				character.OnStepPerformed();
+			}
+		}
+
+		private void TryAddIntent(Intent intent)
+		{
+			if (intent == null)
+			{
+				return;
+			}
+			HashSet<Intent> hashSet;
+			if (!_intentBuffer.TryGetValue(intent.Priority, out hashSet))
+			{
+				hashSet = _intentSetPool.Lease();
+				_intentBuffer.Add(intent.Priority, hashSet);
+			}
+			hashSet.Add(intent);
+			// Add throws on a second intent from the same source, so each object has at most one
+			// pending intent.
+			_intentBySource.Add(intent.Source, intent);
+		}
+
+		private bool RemoveIntent(Intent intent)
+		{
+			HashSet<Intent> hashSet;
+			if (!_intentBuffer.TryGetValue(intent.Priority, out hashSet))
+			{
+				return false;
+			}
+			if (!hashSet.Remove(intent))
+			{
+				return false;
+			}
+			GridObject source = intent.Source;
+			int priority = intent.Priority;
+			// The intent goes back to its pool here, so Source and Priority are read beforehand.
+			intent.Dispose();
+			if (!_intentBySource.Remove(source))
+			{
+				return false;
+			}
+			// Empty buckets are removed so the outer loop in PerformSimulationStep terminates.
+			if (hashSet.Count == 0)
+			{
+				_intentBuffer.Remove(priority);
+				_intentSetPool.Recycle(hashSet);
+			}
+			return true;
+		}
+
+		internal static int GetSortPriority(GridObject obj)
+		{
+			if (obj is Character)
+			{
+				return 1;
+			}
+			if (obj is Item)
+			{
+				return 2;
+			}
+			if (obj is Resolution)
+			{
+				return 3;
+			}
+			return 4;
+		}
+
+		private readonly VoxelGrid _grid;
+
+		private readonly SortedDictionary<int, HashSet<Intent>> _intentBuffer = new SortedDictionary<int, HashSet<Intent>>();
+
+		private readonly Dictionary<GridObject, Intent> _intentBySource = new Dictionary<GridObject, Intent>();
+
+		private readonly HashSet<Intent> _conflicts = new HashSet<Intent>();
+
+		private readonly List<Intent> _tieCache = new List<Intent>();
+
+		private readonly Pool<List<Intent>> _intentListPool = new Pool<List<Intent>>(() => new List<Intent>(), 0);
+
+		private readonly Pool<HashSet<Intent>> _intentSetPool = new Pool<HashSet<Intent>>(() => new HashSet<Intent>(), 0);
+
+		private readonly Dictionary<Vector3Int, List<Intent>> _intentsByPosition = new Dictionary<Vector3Int, List<Intent>>();
+	}
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using BrivoRo.Animo.Numerics;
+
+namespace BrivoRo.Animo.Tools
+{
+    /// <summary>
+    /// Breadth-first flood over grid columns with four neighbours. _cameFrom doubles as the visited
+    /// set.
+    /// </summary>
+    public class VoxelGridSearch
+    {
+        public int VisitedCount => _cameFrom.Count;
+        readonly Queue<Vec2Int> _frontier = new Queue<Vec2Int>();
+        readonly Dictionary<Vec2Int, Vec2Int> _cameFrom = new Dictionary<Vec2Int, Vec2Int>();
+        bool _isComplete;
+        object _completionCheckData;
+        Vec2Int _start;
+
+        static readonly Vec2Int[] NeighbourDirections = new[]
+        {
+            Vec2Int.Forward,
+            Vec2Int.Back,
+            Vec2Int.Left,
+            Vec2Int.Right,
+        };
+
+        public void Search(VoxelGrid graph, Vec2Int start, Func<Vec3Int, Vec3Int, bool> enqueueCheck, Func<object, Vec3Int, bool> completionCheck = null, object completionCheckData = null)
+        {
+            Clear();
+            
+            _start = start;
+            // Null checks default to accepting every step and never completing, so the search
+            // covers every reachable in-range column.
+            enqueueCheck ??= (_, _) => true;
+            completionCheck ??= (_, _) => false;
+            _completionCheckData = completionCheckData;
+            
+            _frontier.Enqueue(start);
+            // Start maps to itself; GetPathTo stops when it reaches start.
+            _cameFrom.Add(start, start);
+
+            while (_frontier.Count != 0)
+            {
+                var current = _frontier.Dequeue();
+                foreach (var unitDirection in NeighbourDirections)
+                {
+                    var neighbour = current + unitDirection;
+                    if (!graph.IsInRange(neighbour)) continue;
+                    Enqueue(graph, neighbour, current, enqueueCheck, completionCheck);
+                    // Returns as soon as completion is found, leaving the rest of the frontier
+                    // unexplored.
+                    if (_isComplete) return;
+                }
+            }
+        }
+        
+        public bool DidVisit(Vec2Int goal) => _cameFrom.ContainsKey(goal);
+
+        /// <summary>
+        /// Fills path from goal back toward start, with start itself excluded. The path is empty
+        /// when goal was never visited or equals start.
+        /// </summary>
+        public void GetPathTo(Vec2Int goal, List<Vec2Int> path)
+        {
+            path.Clear();
+            if (!DidVisit(goal)) return;
+            
+            var current = goal;
+            while (current != _start)
+            {
+                path.Add(current);
+                current = _cameFrom[current];
+            }
+        }
+        
+        public void Clear()
+        {
+            _completionCheckData = null;
+            _isComplete = false;
+            
+            _frontier.Clear();
+            _cameFrom.Clear();
+        }
+        
+        void Enqueue(VoxelGrid graph, Vec2Int neighbour, Vec2Int current, Func<Vec3Int, Vec3Int, bool> enqueueCheck, Func<object, Vec3Int, bool> completionCheck)
+        {
+            // A cell is marked visited before enqueueCheck runs. A cell rejected from one side is
+            // therefore never retried from another neighbour, yet DidVisit still reports it.
+            if (_cameFrom.ContainsKey(neighbour)) return;
+            _cameFrom.Add(neighbour, current);
+            
+            var a = graph.GetSurfacePosition(neighbour);
+            var b = graph.GetSurfacePosition(current);
+            // Arguments are (from, to) surface positions, matching the IsWalkable signature.
+            if (!enqueueCheck(b, a)) return;
+            if (completionCheck(_completionCheckData, a))
+            {
+                _isComplete = true;
+            }
+            else _frontier.Enqueue(neighbour);
+        }
+
+        /// <summary>
+        /// Any drop is allowed but climbing is limited to one level: from Y=3, Y=4 passes and Y=5
+        /// fails.
+        /// </summary>
+        public static bool IsWalkable(Vec3Int from, Vec3Int to)
+        {
+            return to.Y <= from.Y + 1;
+        }
+    }
+}
