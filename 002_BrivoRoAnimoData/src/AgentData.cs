@@ -162,7 +162,7 @@ namespace BrivoRo.Animo.Data
                     rewardData.Source.ItemSource :
                     (TypeIds?) null;
 
-                var target = rewardData.Target?.Type == InteractionTargets.Item ?
+                var target = rewardData.Target?.Type == InteractionTargets.Items ?
                     rewardData.Target?.ItemTarget :
                     (TypeIds?) null;
 
@@ -201,7 +201,7 @@ namespace BrivoRo.Animo.Data
                     rewardData.Source.CharacterSource :
                     (int?) null;
                 
-                int? charTarget = rewardData.Target?.Type == InteractionTargets.Character ?
+                int? charTarget = rewardData.Target?.Type == InteractionTargets.Characters ?
                     rewardData.Target?.CharacterTarget :
                     (int?) null;
                 

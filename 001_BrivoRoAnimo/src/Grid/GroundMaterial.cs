@@ -10,7 +10,12 @@ namespace BrivoRo.Animo.Grid
         /// </summary>
         None,
         ShallowWater,
-        DeepWater
+        DeepWater,
+        Ground,
+        /// <summary>
+        /// Outside the grid.
+        /// </summary>
+        Unknown
     }
 
     public static class GroundMaterialsExtensions

@@ -17,6 +17,10 @@ namespace BrivoRo.Animo.Grid
         /// <summary>
         /// The placement was destroyed, e.g. a block event has fallen into deep water
         /// </summary>
-        Destroyed
+        Destroyed,
+        /// <summary>
+        /// No placement was tried, e.g. there was no position to place on
+        /// </summary>
+        Unknown
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using BrivoRo.Animo.Drawing;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Items;
@@ -82,9 +81,9 @@ namespace BrivoRo.Animo.Grid
             return default;
         }
 
-        public int GetObjectsAt(Vector3Int gridPosition, List<GridObject> outResult, bool exactYMatch, Predicate<GridObject> filter = null) => GetObjectsAt<GridObject>(gridPosition, outResult, exactYMatch, filter);
+        public int GetObjectsAt(Vector3Int gridPosition, List<GridObject> outResult, bool exactYMatch = false, Predicate<GridObject> filter = null) => GetObjectsAt<GridObject>(gridPosition, outResult, exactYMatch, filter);
 
-        public int GetObjectsAt<T>(Vector3Int gridPosition, List<T> outResult, bool exactYMatch, Predicate<T> filter = null) where T : GridObject
+        public int GetObjectsAt<T>(Vector3Int gridPosition, List<T> outResult, bool exactYMatch = false, Predicate<T> filter = null) where T : GridObject
         {
             // The Y of the position is range-checked too. A column query with Y at or above
             // MaxHeight returns nothing.
@@ -104,7 +103,7 @@ namespace BrivoRo.Animo.Grid
 
         public GridObject GetObjectAt(Vector3Int gridPosition, bool exactYMatch, Predicate<GridObject> filter = null) => GetObjectAt<GridObject>(gridPosition, exactYMatch, filter);
 
-        public T GetObjectAt<T>(Vector3Int gridPosition, bool exactYMatch, Predicate<T> filter = null) where T : GridObject
+        public T GetObjectAt<T>(Vector3Int gridPosition, bool exactYMatch = false, Predicate<T> filter = null) where T : GridObject
         {
             if (!IsInRange(gridPosition)) return null;
             var cell = GetCellAt(gridPosition);
@@ -825,7 +824,7 @@ namespace BrivoRo.Animo.Grid
 
             // OnPlaceOn may destroy the object, for example through the cell it lands in, so
             // IsDestroyed is read after the callback.
-            return gridObject.IsDestroyed ? PlacementResults.Destroyed : PlacementResults.Success;
+            return gridObject.IsDestroyed ? PlacementResults.Destroyed : PlacementResults.Placed;
         }
 
         public void PlaceOff(GridObject gridObject)

@@ -1,17 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
-using BrivoRo.Animo.Constants;
+using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Objects;
-using BrivoRo.Animo.Objects.Ball;
-using BrivoRo.Animo.Objects.Character;
-using BrivoRo.Animo.Objects.Obstacle;
-using BrivoRo.Animo.Objects.Tree;
-using BrivoRo.Animo.Objects.TreeSprout;
-using BrivoRo.Animo.Objects.TreeWithFruits;
-using BrivoRo.Animo.Objects.WiltedFlower;
+using BrivoRo.Animo.Objects.Items;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Tools;
-using static BrivoRo.Animo.Constants.TypeIds;
+using static BrivoRo.Animo.Objects.TypeIds;
 
 namespace BrivoRo.Animo.HeuristicAI
 {
@@ -48,8 +42,8 @@ namespace BrivoRo.Animo.HeuristicAI
         /// Keys are held weakly, so a character's state goes away with the character and needs no
         /// explicit removal.
         /// </summary>
-        public static readonly ConditionalWeakTable<CharacterObject, CrystalChopperState> CrystalChopperStates = 
-                new ConditionalWeakTable<CharacterObject, CrystalChopperState>();
+        public static readonly ConditionalWeakTable<Character, CrystalChopperState> CrystalChopperStates = 
+                new ConditionalWeakTable<Character, CrystalChopperState>();
         /// <summary>
         /// All fields are null while not locked on; Triggerer being set marks the lock.
         /// </summary>
@@ -57,20 +51,20 @@ namespace BrivoRo.Animo.HeuristicAI
         {
             public int? StepsSinceTriggeredByAnimo;
             public int? StepsBeforeAttack;
-            public CharacterObject Triggerer;
+            public Character Triggerer;
         }
 
         /// <summary>
         /// Throws for any enum value without a case. Chopping and ball smacking fall back to
         /// attacking characters when no target is found; watering does not.
         /// </summary>
-        public static CharacterObject.Actions DecideAction(this HeuristicBehaviours autoBehaviour, 
-                CharacterObject character)
+        public static CharacterActions DecideAction(this HeuristicBehaviours autoBehaviour, 
+                Character character)
         {
             switch (autoBehaviour)
             {
                 case HeuristicBehaviours.StandStill:
-                    return CharacterObject.Actions.Wait;
+                    return CharacterActions.Wait;
                 case HeuristicBehaviours.MoveRandomly:
                     return MoveRandomly(character);
                 case HeuristicBehaviours.ChopTreesWithAxe:
@@ -87,117 +81,118 @@ namespace BrivoRo.Animo.HeuristicAI
             }
         }
 
-        private static bool CanWalk(CharacterObject character, Vec2Int targetCell) => 
-                CharacterObject.CanWalkThrough(character.Grid, character.Transform.Cell, targetCell);
+        private static bool CanWalk(Character character, Vector3Int targetCell) => 
+                character.IsTraversable(character.Grid.GetFloorOrZeroHeightPosition(targetCell));
+
+        private static bool IsInSight(Character character, GridObject gridObject, int distance) =>
+                Vector3Int.Distance(character.Position, gridObject.Position) <= distance;
         
         /// <summary>
         /// Mostly walks straight. Otherwise it picks uniformly among the walkable turns and
         /// Forward, and returns Wait when none is walkable.
         /// </summary>
-        public static CharacterObject.Actions MoveRandomly(CharacterObject character)
+        public static CharacterActions MoveRandomly(Character character)
         {
             if (character.Grid.Random.NextDouble() >= RandomRotationFrequency &&
-                    CanWalk(character, character.Transform.FrontCell))
-                return CharacterObject.Actions.Forward;
+                    CanWalk(character, character.Position + character.Transform.Forward))
+                return CharacterActions.Forward;
 
             // The pooled list is released on dispose, so it must not be kept past this block.
-            using (var potentialActions = PooledList<CharacterObject.Actions>.Acquire()) 
+            using (var potentialActions = PooledList<CharacterActions>.Acquire()) 
             {
-                if(CanWalk(character, character.Transform.LeftCell))
-                    potentialActions.List.Add(CharacterObject.Actions.TurnLeft);
-                if(CanWalk(character, character.Transform.RightCell))
-                    potentialActions.List.Add(CharacterObject.Actions.TurnRight);
-                if(CanWalk(character, character.Transform.BackCell))
-                    potentialActions.List.Add(CharacterObject.Actions.TurnAround);
-                if(CanWalk(character, character.Transform.FrontCell))
-                    potentialActions.List.Add(CharacterObject.Actions.Forward);
+                if(CanWalk(character, character.Position + character.Transform.Left))
+                    potentialActions.List.Add(CharacterActions.TurnLeft);
+                if(CanWalk(character, character.Position + character.Transform.Right))
+                    potentialActions.List.Add(CharacterActions.TurnRight);
+                if(CanWalk(character, character.Position + character.Transform.Back))
+                    potentialActions.List.Add(CharacterActions.TurnAround);
+                if(CanWalk(character, character.Position + character.Transform.Forward))
+                    potentialActions.List.Add(CharacterActions.Forward);
 
-                return potentialActions.List.Pick() ?? CharacterObject.Actions.Wait;
+                return potentialActions.List.Pick() ?? CharacterActions.Wait;
             }
         }
 
         /// <summary>
         /// Two phases. Without the tool it walks to the nearest one and Grabs once on its cell.
         /// With the tool it walks to the nearest target and Uses it once the target is directly
-        /// ahead. Returns Wait when nothing is within MaxSightDistance or no path exists.
+        /// ahead. Returns Wait when nothing is within MaxSightDistance.
         /// </summary>
-        public static CharacterObject.Actions UseOnTargetWithTool(CharacterObject character, TypeIds tool, Predicate<GridObject> targetDiscriminant, bool targetAnimoOnMissingTarget)
+        public static CharacterActions UseOnTargetWithTool(Character character, TypeIds tool, Predicate<GridObject> targetDiscriminant, bool targetAnimoOnMissingTarget)
         {
             VoxelGrid grid = character.Grid;
-            Vec2Int cell = character.Cell;
+            Vector3Int cell = character.Position;
 
-            Vec2Int targetPos;
+            Vector3Int targetPos;
             // Holding any other object counts as not holding the tool.
-            if (character.HeldObject?.TypeId != tool)
+            if (character.HeldItem?.TypeId != tool)
             {
-                GridObject closestTool = grid.FindClosestAt(cell, tool, MaxSightDistance);
+                GridObject closestTool = grid.FindClosestAt<Item>(cell, it => it.TypeId == tool && IsInSight(character, it, MaxSightDistance));
                 if (closestTool == null)
-                    return CharacterObject.Actions.Wait;
+                    return CharacterActions.Wait;
                 
-                targetPos = closestTool.Cell;
+                targetPos = closestTool.Position;
 
-                if (targetPos == character.Cell)
-                    return CharacterObject.Actions.Grab;
+                if (targetPos.XZ() == cell.XZ())
+                    return CharacterActions.Grab;
             }
             else
             {
-                GridObject closestTarget = grid.FindClosestAt(cell, MaxSightDistance, targetDiscriminant);
+                GridObject closestTarget = grid.FindClosestAt<GridObject>(cell, it => targetDiscriminant(it) && IsInSight(character, it, MaxSightDistance));
                 // Fallback target is another non-stunned character that does not share this cell.
                 if (targetAnimoOnMissingTarget && closestTarget == null)
-                    closestTarget = grid.FindClosestAt(cell, MaxSightDistance, (CharacterObject it) => !it.IsStunned && it != character && it.Cell != character.Cell);
+                    closestTarget = grid.FindClosestAt<Character>(cell, it => !it.IsStunned && it != character && it.Position.XZ() != cell.XZ() && IsInSight(character, it, MaxSightDistance));
                 
                 if (closestTarget == null)
-                    return CharacterObject.Actions.Wait;
+                    return CharacterActions.Wait;
 
-                targetPos = closestTarget.Cell;
+                targetPos = closestTarget.Position;
                 // A target on the own cell cannot be faced, so step off it first.
-                if (targetPos == character.Cell)
+                if (targetPos.XZ() == cell.XZ())
                     return MoveRandomly(character);
-                if (cell + character.Transform.Forward == targetPos)
-                    return CharacterObject.Actions.Use;
+                if ((cell + character.Transform.Forward).XZ() == targetPos.XZ())
+                    return CharacterActions.Use;
             }
 
             // An adjacent target is faced by turning in place rather than by pathing. Relative z
             // is ahead and x is to the right.
-            if (Vec2Int.ManhattanDistance(targetPos, cell) == 1)
+            if (Vector2Int.ManhattanDistance(targetPos.XZ(), cell.XZ()) == 1)
             {
-                var (x, z) = character.Transform.GetRelativePosition(targetPos).XZ;
+                var (x, z) = character.Transform.GetRelativePosition(targetPos).XZ();
                 if (z < 0) 
-                    return CharacterObject.Actions.TurnAround;
+                    return CharacterActions.TurnAround;
 
                 if (x > 0)
-                    return CharacterObject.Actions.TurnRight;
+                    return CharacterActions.TurnRight;
                 if (x < 0)
-                    return CharacterObject.Actions.TurnLeft;
+                    return CharacterActions.TurnLeft;
             }
 
-            // Weight 5 biases the search toward the goal over strictly shortest paths.
-            var optional = AStar.GetNextStepTo(grid, cell, targetPos, heuristicWeight: 5);
-            if (!optional.HasValue)
-                return CharacterObject.Actions.Wait;
+            // Follows the path where one exists; else the step that comes closest.
+            var nextStep = AStar.GetNextStepTo(grid, cell, targetPos);
 
-            var delta = character.Transform.GetRelativePosition(optional.Value.X0Z);
+            var delta = character.Transform.GetRelativePosition(nextStep);
             var (dx, _, dz) = delta;
             // Movement is forward only, so a step to the side or behind first costs a turn. A step
             // onto the own cell gives Wait.
-            return dz == 0 ? dx == 0 ? CharacterObject.Actions.Wait : dx > 0 ? CharacterObject.Actions.TurnRight : CharacterObject.Actions.TurnLeft : dz > 0 ? CharacterObject.Actions.Forward : CharacterObject.Actions.TurnAround;
+            return dz == 0 ? dx == 0 ? CharacterActions.Wait : dx > 0 ? CharacterActions.TurnRight : CharacterActions.TurnLeft : dz > 0 ? CharacterActions.Forward : CharacterActions.TurnAround;
         }
 
-        public static CharacterObject.Actions WaterWiltedFlowers(CharacterObject character, bool targetAnimoOnMissingTarget)
+        public static CharacterActions WaterWiltedFlowers(Character character, bool targetAnimoOnMissingTarget)
         {
-            return UseOnTargetWithTool(character, WaterGun, it => it is WiltedFlowerObject, targetAnimoOnMissingTarget);
+            return UseOnTargetWithTool(character, WaterGun, it => it is WiltedFlowerItem, targetAnimoOnMissingTarget);
         }
 
-        public static CharacterObject.Actions ChopAllTrees(CharacterObject character, bool targetAnimoOnMissingTarget)
+        public static CharacterActions ChopAllTrees(Character character, bool targetAnimoOnMissingTarget)
         {
             return UseOnTargetWithTool(character, Axe, 
-                    it => it is TreeObject || it is TreeSproutObject || it is TreeWithFruitsObject, targetAnimoOnMissingTarget);
+                    it => it is TreeItem || it is SproutItem || it is AppleTreeItem, targetAnimoOnMissingTarget);
         }
         
-        public static CharacterObject.Actions SmackAllBalls(CharacterObject character, bool targetAnimoOnMissingTarget)
+        public static CharacterActions SmackAllBalls(Character character, bool targetAnimoOnMissingTarget)
         {
             return UseOnTargetWithTool(character, Bat, 
-                    it => it is BallObject, targetAnimoOnMissingTarget);
+                    it => it is BallItem, targetAnimoOnMissingTarget);
         }
 
         
@@ -206,15 +201,15 @@ namespace BrivoRo.Animo.HeuristicAI
         /// nearby character that is neither stunned nor forced into heuristic behaviour triggers a
         /// lock-on attack.
         /// </summary>
-        public static CharacterObject.Actions GetCrystalChopperAction(CharacterObject character)
+        public static CharacterActions GetCrystalChopperAction(Character character)
         {
             var grid = character.Grid;
             
             var chopperState = CrystalChopperStates.GetOrCreateValue(character);
-            if (character.HeldObject == null)
+            if (character.HeldItem == null)
             {
                 // not holding anything yet, so get the axe and chop crystals
-                return UseOnTargetWithTool(character, Axe, it => it is ObstacleObject &&
+                return UseOnTargetWithTool(character, Axe, it => it is ObstacleItem &&
                         (it.VariantId == 13 || it.VariantId == 14), false);
             }
 
@@ -235,10 +230,10 @@ namespace BrivoRo.Animo.HeuristicAI
                 }
             }
 
-            var animo = grid.FindClosestAt<CharacterObject>(character.Cell, CrystalChopperSightDistance, it => it != null && !it.ForceHeuristicBehaviour && !it.IsStunned);
+            var animo = grid.FindClosestAt<Character>(character.Position, it => it != null && !it.ForceHeuristicBehaviour && !it.IsStunned && IsInSight(character, it, CrystalChopperSightDistance));
             if (animo == null)
             {
-                return UseOnTargetWithTool(character, Axe, it => it is ObstacleObject &&
+                return UseOnTargetWithTool(character, Axe, it => it is ObstacleItem &&
                         (it.VariantId == 13 || it.VariantId == 14), false);
             }
             
@@ -254,32 +249,32 @@ namespace BrivoRo.Animo.HeuristicAI
         /// Wait (0), then Use. If the target leaves the front cell, the countdown is cancelled and
         /// that step is a Wait.
         /// </summary>
-        public static CharacterObject.Actions GetCrystalChopperTriggeredAction(CharacterObject character, CrystalChopperState chopperState)
+        public static CharacterActions GetCrystalChopperTriggeredAction(Character character, CrystalChopperState chopperState)
         {
             var grid = character.Grid;
             
-            var targetCell = chopperState.Triggerer.Cell;
+            var targetCell = chopperState.Triggerer.Position;
             
-            var frontForward = character.Cell + character.Transform.Forward;
+            var frontForward = character.Position + character.Transform.Forward;
 
             if (chopperState.StepsBeforeAttack != null)
             {
                 if(chopperState.StepsBeforeAttack > 0)
                 {
-                    if(targetCell != frontForward)
+                    if(targetCell.XZ() != frontForward.XZ())
                     {
                         chopperState.StepsBeforeAttack = null;
-                        return CharacterObject.Actions.Wait;
+                        return CharacterActions.Wait;
                     }
                 
                     chopperState.StepsBeforeAttack--;
-                    return CharacterObject.Actions.Wait;
+                    return CharacterActions.Wait;
                 }
                 
                 if (chopperState.StepsBeforeAttack == 0)
                 {
                     chopperState.StepsBeforeAttack = null;
-                    return CharacterObject.Actions.Use;
+                    return CharacterActions.Use;
                 }
             }
 
@@ -288,10 +283,10 @@ namespace BrivoRo.Animo.HeuristicAI
 
             // if the target is adjacent, face it and start the attack countdown
             
-            if (Vec2Int.ManhattanDistance(targetCell, character.Cell) == 1)
+            if (Vector2Int.ManhattanDistance(targetCell.XZ(), character.Position.XZ()) == 1)
             {
                 var actionForLookingAt = GetLookAtAction(character, targetCell);
-                if (actionForLookingAt != CharacterObject.Actions.Wait)
+                if (actionForLookingAt != CharacterActions.Wait)
                     return actionForLookingAt;
 
                 // Already facing the target, so start the countdown; this step is still a Wait.
@@ -299,30 +294,30 @@ namespace BrivoRo.Animo.HeuristicAI
                 return actionForLookingAt;
             }
             
-            using (PooledList<Vec2Int>.Acquire(out var path))
+            using (PooledList<Vector3Int>.Acquire(out var path))
             {
                 // The full path is computed but only its first cell is used. An empty path gives
                 // Wait.
-                AStar.GetPathTo(grid, character.Cell, targetCell, path, heuristicWeight: 5);
+                AStar.GetPathTo(grid, character.Position, targetCell, path);
                 return GetActionForPath(character, path);
             }
         }
 
-        private static CharacterObject.Actions GetLookAtAction(CharacterObject character, Vec2Int cell)
+        private static CharacterActions GetLookAtAction(Character character, Vector3Int cell)
         {
-            var relativeDir = character.Transform.GetRelativePosition(cell).XZ.ToUnitDirection();
+            var relativeDir = character.Transform.GetRelativePosition(cell).WithY(0).ToUnitDirection();
                             
             var actionForLookingAt = DeltaToAction(relativeDir);
-            if (actionForLookingAt == CharacterObject.Actions.Forward) // already facing the cell, so no turn is needed
-                actionForLookingAt = CharacterObject.Actions.Wait;
+            if (actionForLookingAt == CharacterActions.Forward) // already facing the cell, so no turn is needed
+                actionForLookingAt = CharacterActions.Wait;
 
             return actionForLookingAt;
         }
 
-        private static CharacterObject.Actions GetActionForPath(CharacterObject character, System.Collections.Generic.List<Vec2Int> path)
+        private static CharacterActions GetActionForPath(Character character, System.Collections.Generic.List<Vector3Int> path)
         {
             return path.Count <= 0
-                    ? CharacterObject.Actions.Wait
+                    ? CharacterActions.Wait
                     : DeltaToAction(character.Transform.GetRelativePosition(path[0]));
         }
 
@@ -330,10 +325,10 @@ namespace BrivoRo.Animo.HeuristicAI
         /// Behind wins over ahead, and ahead over the sides, so a diagonal ahead-right delta
         /// becomes Forward.
         /// </summary>
-        private static CharacterObject.Actions DeltaToAction(Vec3Int delta)
+        private static CharacterActions DeltaToAction(Vector3Int delta)
         {
             var (dx, _, dz) = delta;
-            return dz < 0 ? CharacterObject.Actions.TurnAround : dz > 0 ? CharacterObject.Actions.Forward : dx > 0 ? CharacterObject.Actions.TurnRight : dx < 0 ? CharacterObject.Actions.TurnLeft : CharacterObject.Actions.Wait;
+            return dz < 0 ? CharacterActions.TurnAround : dz > 0 ? CharacterActions.Forward : dx > 0 ? CharacterActions.TurnRight : dx < 0 ? CharacterActions.TurnLeft : CharacterActions.Wait;
         }
     }
 }

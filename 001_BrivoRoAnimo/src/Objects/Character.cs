@@ -395,7 +395,9 @@ namespace BrivoRo.Animo.Objects
             if (adjustedRelativeRotation != null)
             {
                 var absoluteRotationChange = Transform.GetAbsoluteDirection(adjustedRelativeRotation.Value);
+                var oldDirection = Direction;
                 TrySetDirection(absoluteRotationChange);
+                TurnedSelf(oldDirection);
                 ItemInUse?.OnTurnWhileUsing(absoluteRotationChange);
             }
 
@@ -565,7 +567,9 @@ namespace BrivoRo.Animo.Objects
             if (intent.RelativeDirectionTarget != null)
             {
                 var absoluteRotationChange = Transform.GetAbsoluteDirection(intent.RelativeDirectionTarget.Value);
+                var oldDirection = Direction;
                 TrySetDirection(absoluteRotationChange);
+                TurnedSelf(oldDirection);
 
                 ItemInUse?.OnTurnWhileUsing(absoluteRotationChange);
             }

@@ -15,6 +15,7 @@ namespace BrivoRo.Animo.Objects
         /// <summary>
         /// Exists only for pushing the character.
         /// </summary>
-        Agent
+        Agent,
+        Instrument
     }
 }

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using BrivoRo.Animo.Constants;
-using BrivoRo.Animo.Contracts;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Tools;
 

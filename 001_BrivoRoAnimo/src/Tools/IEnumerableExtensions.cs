@@ -15,5 +15,20 @@ namespace BrivoRo.Animo.Tools
                 action(t);
             }
         }
+
+        /// <summary>
+        /// Copies the items the filter accepts (all of them without a filter) into a pooled list,
+        /// which goes back to the pool when the result is disposed.
+        /// </summary>
+        public static PooledList<T> GetPooledCopy<T>(this IEnumerable<T> ts, Predicate<T> filter = null)
+        {
+            var pooled = PooledList<T>.Acquire();
+            foreach (T t in ts)
+            {
+                if (filter == null || filter(t))
+                    pooled.List.Add(t);
+            }
+            return pooled;
+        }
     }
 }

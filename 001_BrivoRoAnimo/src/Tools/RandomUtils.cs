@@ -37,16 +37,16 @@ namespace BrivoRo.Animo.Tools
         /// <summary>
         /// Always one of four unit steps on the X/Z plane, never zero and never diagonal.
         /// </summary>
-        [Pure]public static Vec2Int RandomDirection()
+        [Pure]public static Vector2Int RandomDirection()
         {
             var i = Random.Next(0, 4);
-            var result = default(Vec2Int);
+            var result = default(Vector2Int);
             switch (i)
             {
                 case 0: result.X = 1; break;
                 case 1: result.X = -1; break;
-                case 2: result.Z = 1; break;
-                case 3: result.Z = -1; break;
+                case 2: result.Y = 1; break;
+                case 3: result.Y = -1; break;
             }
             return result;
         }

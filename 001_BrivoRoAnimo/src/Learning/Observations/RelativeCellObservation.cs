@@ -50,7 +50,7 @@ namespace BrivoRo.Animo.Learning.Observations
         /// Counts only objects whose info marks them as occupiers; any nonzero count means the cell
         /// is taken.
         /// </summary>
-        private bool IsOccupied(Character c) => c.Grid.GetObjectsAt(_gridPosition, null, filterIfEmpty: false, filter: gridObject => gridObject.Info.IsOccupier) != 0;
+        private bool IsOccupied(Character c) => c.Grid.GetObjectsAt(_gridPosition, null, exactYMatch: false, filter: gridObject => gridObject.Info.IsOccupier) != 0;
         /// <summary>
         /// Deep water always reads as two or more below, whatever its height.
         /// </summary>
@@ -62,7 +62,7 @@ namespace BrivoRo.Animo.Learning.Observations
 
         private void ItemAtCell(Character c, List<GridObject> outObjects) 
         { 
-            c.Grid.GetObjectsAt(_gridPosition, outObjects, filterIfEmpty: false); // Add all grid objects first
+            c.Grid.GetObjectsAt(_gridPosition, outObjects, exactYMatch: false); // Add all grid objects first
     
             // Count is read again on each pass, so held items added here are scanned too, and one
             // held by an agent itself in the list would also be added.

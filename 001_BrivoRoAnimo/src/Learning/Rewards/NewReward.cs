@@ -617,7 +617,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                 case Interaction<FireInteractions> fire:
                     switch (fire.Id)
                     {
-                        case FireInteractions.Destroy:
+                        case FireInteractions.Extinguish:
                             return EvaluateDestroy(character, simEvent);
                         default:
                             throw new NotSupportedException();
@@ -625,7 +625,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                 case Interaction<PaintInteractions> paint:
                     switch (paint.Id)
                     {
-                        case PaintInteractions.Destroy:
+                        case PaintInteractions.Clean:
                             return EvaluateDestroyRewardSource(simEvent);
                         default:
                             throw new NotSupportedException();

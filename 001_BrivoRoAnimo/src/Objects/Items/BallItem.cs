@@ -227,6 +227,7 @@ namespace BrivoRo.Animo.Objects.Items
 			BounceFirst,
 			BounceRepeat,
 			Land,
+			BounceLand,
 			Pushed,
 		}
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using BrivoRo.Animo.Extensions;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Learning.Rewards;
-using BrivoRo.Animo.Logic;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Simulation.Intents;
 using BrivoRo.Animo.Tools;

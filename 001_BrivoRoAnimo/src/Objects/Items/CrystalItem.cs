@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Grid;
-using BrivoRo.Animo.Logic;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Simulation.Intents;
 

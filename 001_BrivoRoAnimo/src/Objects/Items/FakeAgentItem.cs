@@ -1,5 +1,4 @@
 using BrivoRo.Animo.Grid;
-using BrivoRo.Animo.Logic;
 using BrivoRo.Animo.Simulation.Intents;
 
 namespace BrivoRo.Animo.Objects.Items

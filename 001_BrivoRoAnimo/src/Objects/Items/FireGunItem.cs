@@ -1,6 +1,4 @@
-using BrivoRo.Animo.Extensions;
 using BrivoRo.Animo.Grid;
-using BrivoRo.Animo.Logic;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Simulation.Intents;
 using BrivoRo.Animo.Tools;
@@ -52,7 +50,7 @@ namespace BrivoRo.Animo.Objects.Items
             }
 
             Item item = new FireItem();
-            if (Grid.PlaceOn(item, floorOrZeroPosition) != PlaceResult.Success)
+            if (Grid.PlaceOn(item, floorOrZeroPosition) != PlacementResults.Placed)
             {
                 return;
             }

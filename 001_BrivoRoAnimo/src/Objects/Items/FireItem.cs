@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
-using BrivoRo.Animo.Extensions;
 using BrivoRo.Animo.Grid;
-using BrivoRo.Animo.Logic;
 using BrivoRo.Animo.Simulation.Intents;
 using BrivoRo.Animo.Tools;
 
@@ -103,7 +101,7 @@ namespace BrivoRo.Animo.Objects.Items
                 foreach (var gridObject in pooled.List)
                 {
                     // Notify burned blocks.
-                    gridObject.OnBurn(this);
+                    gridObject.OnBurn(this, null);
                 }
             }
         }

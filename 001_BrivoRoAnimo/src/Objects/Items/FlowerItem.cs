@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using BrivoRo.Animo.Extensions;
 using BrivoRo.Animo.Grid;
-using BrivoRo.Animo.Logic;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Simulation.Intents;
 using BrivoRo.Animo.Tools;
@@ -128,7 +126,7 @@ namespace BrivoRo.Animo.Objects.Items
                     {
                         VariantId = VariantId
                     };
-                    if (user.Grid.PlaceOn(seed, position) != PlaceResult.Success) return;
+                    if (user.Grid.PlaceOn(seed, position) != PlacementResults.Placed) return;
 
                     // Making a seed uses the flower up: the timer is filled so TryWilt replaces it
                     // straight away.

@@ -1,6 +1,5 @@
-using BrivoRo.Animo.Extensions;
+using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Learning.Rewards;
-using BrivoRo.Animo.Logic;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Simulation.Intents;
 
@@ -45,7 +44,7 @@ namespace BrivoRo.Animo.Objects.Items
                 VariantId = VariantId
             };
 
-            if (Grid.PlaceOn(fSeed, target) != PlaceResult.Success) return;
+            if (Grid.PlaceOn(fSeed, target) != PlacementResults.Placed) return;
 
             user.CreatedObject(fSeed);
 

@@ -1,6 +1,4 @@
-using BrivoRo.Animo.Extensions;
 using BrivoRo.Animo.Grid;
-using BrivoRo.Animo.Logic;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Simulation.Intents;
 using Newtonsoft.Json;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using BrivoRo.Animo.Grid;
-using BrivoRo.Animo.Grid.Items;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Characters;
 using BrivoRo.Animo.Objects.NPCs;
 using BrivoRo.Animo.Simulation.Intents;
 
@@ -92,7 +90,7 @@ namespace BrivoRo.Animo.Objects.Items
                 }
                 else
                 {
-                    var relocationResults = Grid.TryMoveObject(this, TargetPosition, updatePosition: true);
+                    var relocationResults = Grid.TryMoveObject(this, TargetPosition, true);
                     if (relocationResults != PlacementResults.NotPlaced)
                     {
                         moved = true;

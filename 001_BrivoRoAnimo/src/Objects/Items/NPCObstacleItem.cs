@@ -1,5 +1,3 @@
-using BrivoRo.Animo.Objects.Characters;
-using BrivoRo.Animo.Objects.Structures;
 using BrivoRo.Animo.Simulation.Intents;
 
 namespace BrivoRo.Animo.Objects.Items

@@ -1,18 +1,8 @@
 using System;
-using BrivoRo.Animo.Grid.Cells.Items;
 using BrivoRo.Animo.Learning.Rewards;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Characters;
-using BrivoRo.Animo.Objects.Decor;
-using BrivoRo.Animo.Objects.DestructableObjectParts;
-using BrivoRo.Animo.Objects.DestructableObjectParts.Fractures;
-using BrivoRo.Animo.Objects.Furniture;
-using BrivoRo.Animo.Objects.Furniture.Seats;
-using BrivoRo.Animo.Objects.Items.Packages;
-using BrivoRo.Animo.Objects.Items.Tools;
 using BrivoRo.Animo.Objects.NPCs;
-using BrivoRo.Animo.Objects.Structures;
 using BrivoRo.Animo.Simulation.Intents;
 
 namespace BrivoRo.Animo.Objects.Items

@@ -895,7 +895,7 @@ namespace BrivoRo.Animo.Objects.Items
             },
 
             {
-                IntrinsicCategories.Action,
+                IntrinsicCategories.Actions,
                 new InteractionHolder<ActionInteractions>
                 {
                     new Interaction<ActionInteractions>(ActionInteractions.Hold, Anything, Items, Nothing) { ItemFilter = static it => it.IsGrabbable },

@@ -109,7 +109,7 @@ namespace BrivoRo.Animo.Objects.Items
 					throw new System.ArgumentOutOfRangeException();
 			}
 			var placeResult = Grid.PlaceOn(paintItem, frontPosition);
-			if (placeResult != PlaceResults.Success)
+			if (placeResult != PlacementResults.Placed)
 			{
 				user.PaintFailed(this);
 				return;

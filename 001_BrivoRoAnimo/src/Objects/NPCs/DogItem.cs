@@ -790,7 +790,7 @@ namespace BrivoRo.Animo.Objects.NPCs
 
             // A step from floor onto a cell with no floor is refused.
             if (has && !also) return false;
-            if (Grid.GetObjectsAt(to, predicate: o => o.Info.IsOccupier) != 0) return false;
+            if (Grid.GetObjectsAt(to, null, filter: o => o.Info.IsOccupier) != 0) return false;
             var delta = to.Y - from.Y;
             // A climb of at most 1 and a drop of at most 3 are allowed.
             if (delta > 1) return false;

@@ -1,13 +1,10 @@
 using System;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Grid;
-using BrivoRo.Animo.Grid.Projectile;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Characters;
 using BrivoRo.Animo.Objects.Items;
 using BrivoRo.Animo.Simulation.Intents;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Utilities;
 
 namespace BrivoRo.Animo.Objects.NPCs
 {

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
-using BrivoRo.Animo.Objects.Characters;
 using BrivoRo.Animo.Objects.Items;
 using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Simulation;
 using BrivoRo.Animo.Simulation.Intents;
 using BrivoRo.Animo.Tools;
-using BrivoRo.Animo.Utilities;
 
 namespace BrivoRo.Animo.Objects.NPCs
 {

@@ -156,7 +156,7 @@ namespace BrivoRo.Animo.Objects.Resolutions
             }
             else if (Ball.Physics.LandPosition.HasValue)
             {
-                Ball.Result = Ball.Physics.BouncePosition.HasValue ? BallItem.BallResult.BounceLand : BallItem.BallResult.Landed;
+                Ball.Result = Ball.Physics.BouncePosition.HasValue ? BallItem.BallResult.BounceLand : BallItem.BallResult.Land;
                 Vector3Int landingPosition = Ball.Physics.LandPosition.Value;
                 // Facing is the unit direction from the start to the landing cell.
                 Vector3Int landingDirection = (landingPosition - Ball.Physics.StartPosition).ToUnitDirection();

@@ -33,7 +33,7 @@ namespace BrivoRo.Animo.Simulation.Intents
 			return intent;
 		}
 
-		public static CharacterIntent GetCharacterIntent(GridObject source, int priority)
+		public static CharacterIntent GetCharacterIntent(GridObject source, int priority = IntentPriority.UseItem)
 		{
 			CharacterIntent characterIntent = CharacterIntentPool.Lease();
 			characterIntent.Setup(source, priority);
