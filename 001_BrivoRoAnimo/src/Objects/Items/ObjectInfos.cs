@@ -4,6 +4,7 @@ using System.Linq;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Learning.Rewards;
 using BrivoRo.Animo.Objects.NPCs;
+using BrivoRo.Animo.Objects.Resolutions;
 using static BrivoRo.Animo.Learning.Rewards.InteractionTargets;
 
 namespace BrivoRo.Animo.Objects.Items
@@ -863,6 +864,14 @@ namespace BrivoRo.Animo.Objects.Items
                 {
                     new Interaction<PaintInteractions>(PaintInteractions.Clean),
                 },
+            },
+
+            // Resolutions
+            new ObjectInfo
+            {
+                // Off the grid, it only needs its id so that it can be saved and found.
+                TypeId = TypeIds.BounceResolution,
+                Type = typeof(BounceResolution),
             },
         };
 

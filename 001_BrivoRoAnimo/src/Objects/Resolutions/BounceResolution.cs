@@ -24,6 +24,13 @@ namespace BrivoRo.Animo.Objects.Resolutions
 
         public override int BasePriority => ObjectInfos.GetInfo(TypeIds.Ball).BasePriority;
 
+        /// <summary>
+        /// For loading: the saved members are read in afterwards.
+        /// </summary>
+        private BounceResolution() : base(null)
+        {
+        }
+
         public BounceResolution(GridObject creator, BallItem target, Vector2Int aimDirection) : base(creator)
         {
             Ball = target;
@@ -96,8 +103,8 @@ namespace BrivoRo.Animo.Objects.Resolutions
                 bool didBounce = false;
                 if (hasPosition)
                 {
-                    // A floor more than two above this object's height acts as a wall.
-                    didBounce = position.Y > Position.Y + 2;
+                    // A floor more than two above the ball's height acts as a wall.
+                    didBounce = position.Y > BallPosition.Y + 2;
                 }
                 // Characters and heavy items stop the ball, while medium or lightweight items let
                 // it pass.
