@@ -102,7 +102,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                     if (!simEvent.Is(EventIds.Used)) return false;
                     // The used item's type must match the chosen target before any agent in front
                     // is looked for.
-                    if (simEvent.TargetTypeId != targetTypeId) return false;
+                    if (simEvent.Source?.TypeId != targetTypeId) return false;
 
                     // check to see whether a character was in front
                     var facingTilePos = character.Position + character.Direction;
