@@ -138,6 +138,15 @@ namespace BrivoRo.Animo.Objects
 
         public override Intent CalculateIntent()
         {
+            var intent = CalculateActionIntent();
+            // An item in use goes on every step, also when the action is refused or a wait.
+            if (intent == null && ItemInUse != null)
+                intent = Intent.GetCharacterIntent(this, 0, Position);
+            return intent;
+        }
+
+        private Intent CalculateActionIntent()
+        {
             if (IsDestroyed)
                 return null;
 

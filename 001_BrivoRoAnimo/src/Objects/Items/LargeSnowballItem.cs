@@ -99,7 +99,7 @@ namespace BrivoRo.Animo.Objects.Items
 
                 if (moved)
                 {
-                    user.MovedObject(this, Position);
+                    user.MovedObject(this, OldPosition);
                 }
 
                 // Catches a move that destroyed the ball, such as into water.
