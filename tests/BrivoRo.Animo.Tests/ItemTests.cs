@@ -123,5 +123,135 @@ namespace BrivoRo.Animo.Tests
             events = grid.Step(character, Use);
             Assert.Contains(events, e => e.Is(EventIds.Used) && e.Causer == character && e.Source == fake);
         }
+
+        [Fact]
+        public void ThrownBallLandsAndAKickedOneMovesOn()
+        {
+            var grid = World.Flat(9);
+            var thrower = Holding(grid, new BallItem(), 3, 1);
+            var ball = (BallItem)thrower.HeldItem;
+
+            var events = grid.Step(thrower, Use);
+            Assert.Null(thrower.HeldItem);
+            Assert.Equal(new Vector3Int(3, 0, 4), ball.Position);
+            Assert.Equal(BallItem.BallResult.Land, ball.Result);
+            Assert.True(events.Has(EventIds.Threw, thrower));
+            Assert.True(events.Has(EventIds.Landed, thrower));
+
+            grid.Step(thrower, Forward);
+            grid.Step(thrower, Forward);
+            events = grid.Step(thrower, Use);
+            Assert.Equal(new Vector3Int(3, 0, 6), ball.Position);
+            Assert.True(events.Has(EventIds.Kicked, thrower));
+        }
+
+        [Fact]
+        public void BallBouncesOffWhatItHitsAndFliesOnOverLightItems()
+        {
+            var grid = World.Flat(16);
+            var thrower = Holding(grid, new BallItem(), 3, 1);
+            var ball = (BallItem)thrower.HeldItem;
+            grid.Place(new TreeItem(), 3, 3);
+
+            var events = grid.Step(thrower, Use);
+            Assert.Equal(BallItem.BallResult.BounceBack, ball.Result);
+            Assert.True(events.Has(EventIds.HitWithProjectile, thrower, TypeIds.Tree));
+            Assert.Equal(new Vector3Int(3, 0, 2), ball.Position);
+
+            grid.Step(thrower, Forward);
+            grid.Step(thrower, Grab);
+            grid.Step(thrower, TurnRight);
+            grid.Place(new AppleItem(), 6, 2);
+            grid.Place(new AppleItem(), 10, 2);
+            events = grid.Step(thrower, Use);
+            Assert.Equal(BallItem.BallResult.BounceFirst, ball.Result);
+            Assert.True(events.Has(EventIds.BouncedOn, thrower, TypeIds.Apple));
+            Assert.False(ball.IsOnGrid);
+            Assert.NotNull(ball.BounceResolution);
+
+            events = grid.Step(thrower, Wait);
+            Assert.Equal(BallItem.BallResult.BounceRepeat, ball.Result);
+            Assert.True(events.Has(EventIds.BouncedOn, thrower, TypeIds.Apple));
+            Assert.False(ball.IsOnGrid);
+
+            grid.Step(thrower, Wait);
+            Assert.Equal(BallItem.BallResult.Land, ball.Result);
+            Assert.Equal(new Vector3Int(14, 0, 2), ball.Position);
+            Assert.Empty(grid.Objects.OfType<BounceResolution>());
+        }
+
+        [Fact]
+        public void GunsPlaceFireAndSplashWater()
+        {
+            var grid = World.Flat();
+            var firer = Holding(grid, new FireGunItem(), 1, 1);
+            var events = grid.Step(firer, Use);
+            var fire = grid.GetObjectAt<FireItem>(new Vector3Int(1, 0, 2));
+            Assert.NotNull(fire);
+            Assert.True(events.Has(EventIds.Created, firer, TypeIds.Fire));
+
+            var splasher = Holding(grid, new WaterGunItem(), 1, 3);
+            grid.Step(splasher, TurnAround);
+            events = grid.Step(splasher, Use);
+            Assert.True(fire.IsDestroyed);
+            Assert.True(events.Has(EventIds.SprayedWaterOn, splasher, TypeIds.Fire));
+            Assert.True(events.Has(EventIds.DestroyedObject, splasher, TypeIds.Fire));
+        }
+
+        [Fact]
+        public void SnowballsComeFromTheHeapAndStunWhomTheyHit()
+        {
+            var grid = World.Flat();
+            var thrower = grid.Place(new Character(1), 3, 1);
+            grid.Place(new SnowballHeapItem(), 3, 2);
+            var target = grid.Place(new Character(2), 5, 1);
+
+            var events = grid.Step(thrower, Use);
+            var snowball = Assert.IsType<SmallSnowballItem>(thrower.HeldItem);
+            Assert.True(events.Has(EventIds.PickedUp, thrower, TypeIds.SmallSnowball));
+            grid.Step(thrower, TurnRight);
+
+            events = grid.Step((thrower, Use), (target, Wait));
+            Assert.True(snowball.IsDestroyed);
+            Assert.Equal(SmallSnowballItem.Results.Hit, snowball.Result);
+            Assert.True(target.IsStunned);
+            Assert.True(events.Has(EventIds.HitWithProjectile, thrower, TypeIds.Character));
+            Assert.True(events.Has(EventIds.Threw, thrower));
+
+            grid.Step(thrower, TurnLeft);
+            grid.Step(thrower, Use);
+            var second = (SmallSnowballItem)thrower.HeldItem;
+            grid.Step(thrower, TurnLeft);
+            grid.Step(thrower, Use);
+            Assert.Null(thrower.HeldItem);
+            Assert.Equal(SmallSnowballItem.Results.Land, second.Result);
+        }
+
+        [Fact]
+        public void PushedLargeSnowballRollsAwayOrMakesASnowPal()
+        {
+            var grid = World.Flat(9);
+            var pusher = grid.Place(new Character(1), 3, 1);
+            var ball = grid.Place(new LargeSnowballItem(), 3, 2);
+            var other = grid.Place(new LargeSnowballItem(), 3, 4);
+
+            var events = grid.Step(pusher, Use);
+            Assert.Equal(new Vector3Int(3, 0, 3), ball.Position);
+            Assert.True(events.Has(EventIds.MovedObject, pusher, TypeIds.LargeSnowball));
+
+            grid.Step(pusher, Forward);
+            events = grid.Step(pusher, Use);
+            Assert.True(ball.IsDestroyed);
+            Assert.True(other.IsDestroyed);
+            Assert.NotNull(grid.GetObjectAt<SnowPalItem>(new Vector3Int(3, 0, 4)));
+            Assert.True(events.Has(EventIds.Created, pusher, TypeIds.SnowPal));
+
+            var stuck = grid.Place(new LargeSnowballItem(), 6, 2);
+            grid.Place(new ObstacleItem(), 6, 3);
+            var blocked = grid.Place(new Character(2), 6, 1);
+            events = grid.Step(blocked, Use);
+            Assert.True(events.Has(EventIds.PushFailed, blocked, TypeIds.LargeSnowball));
+            Assert.Equal(new Vector3Int(6, 0, 2), stuck.Position);
+        }
     }
 }

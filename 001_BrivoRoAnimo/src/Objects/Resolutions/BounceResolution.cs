@@ -151,15 +151,15 @@ namespace BrivoRo.Animo.Objects.Resolutions
 
         private void TryLand()
         {
-            // The ball is moved to its result transform below, so it is marked as not having been
-            // on the grid.
+            // The ball flies off the grid until it lands, so it is marked as not having been on
+            // the grid.
             Ball.Physics.WasOnGrid = false;
 
             if (Ball.Physics.PushPosition.HasValue && Ball.Physics.PushDirection.HasValue)
             {
                 Ball.Result = BallItem.BallResult.Pushed;
-                Ball.TrySetTransform(Ball.Physics.PushPosition.Value, Ball.Physics.PushDirection.Value);
-                AimDirection = Ball.Direction.XZ();
+                BallPosition = Ball.Physics.PushPosition.Value;
+                AimDirection = Ball.Physics.PushDirection.Value.XZ();
             }
             else if (Ball.Physics.LandPosition.HasValue)
             {
@@ -181,11 +181,11 @@ namespace BrivoRo.Animo.Objects.Resolutions
                 // throws.
                 Vector3Int airPosition = Ball.Physics.AirPosition.Value;
                 Vector3Int airDirection = (airPosition - Ball.Physics.StartPosition).ToUnitDirection();
-                Ball.TrySetTransform(airPosition, airDirection);
+                BallPosition = airPosition;
                 AimDirection = airDirection.XZ();
                 Ball.Result = BallItem.BallResult.BounceRepeat;
             }
-            // Hits are reported for all three outcomes, after the ball's new transform is set.
+            // Hits are reported for all three outcomes, after the ball's new position is set.
             Ball.TryNotifyHit(Ball.Physics, (Character)Creator);
         }
 
