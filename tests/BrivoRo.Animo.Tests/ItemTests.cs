@@ -253,5 +253,134 @@ namespace BrivoRo.Animo.Tests
             Assert.True(events.Has(EventIds.PushFailed, blocked, TypeIds.LargeSnowball));
             Assert.Equal(new Vector3Int(6, 0, 2), stuck.Position);
         }
+
+        [Fact]
+        public void ApplesPlantSproutsThatWaterGrowsIntoTreesThatDropApples()
+        {
+            var grid = World.Flat();
+            var gardener = Holding(grid, new AppleItem());
+
+            var events = grid.Step(gardener, Use);
+            var sprout = grid.GetObjectAt<SproutItem>(new Vector3Int(3, 0, 4));
+            Assert.NotNull(sprout);
+            Assert.Null(gardener.HeldItem);
+            Assert.True(events.Has(EventIds.Planted, gardener));
+
+            grid.Place(new WaterGunItem(), 3, 3);
+            grid.Step(gardener, Grab);
+            events = grid.Step(gardener, Use);
+            Assert.True(sprout.IsDestroyed);
+            Assert.True(events.Has(EventIds.MadeGrow, gardener, TypeIds.Sprout));
+            Assert.NotNull(grid.GetObjectAt<TreeItem>(new Vector3Int(3, 0, 4)));
+            grid.Step(gardener, Use);
+            var appleTree = grid.GetObjectAt<AppleTreeItem>(new Vector3Int(3, 0, 4));
+            Assert.NotNull(appleTree);
+
+            grid.Step(gardener, Grab);
+            events = grid.Step(gardener, Use);
+            Assert.InRange(grid.GetObjects(TypeIds.Apple), 1, 2);
+            Assert.True(events.Has(EventIds.Created, gardener, TypeIds.Apple));
+            Assert.False(appleTree.IsDestroyed);
+        }
+
+        [Fact]
+        public void FlowersAreGiftedTurnedIntoSeedsOrWiltAndSeedsGrowInWater()
+        {
+            var grid = World.Flat();
+            var giver = Holding(grid, new FlowerItem());
+            var flower = giver.HeldItem;
+            var taker = grid.Place(new Character(2), 3, 4);
+
+            var events = grid.Step(giver, Use);
+            Assert.Same(flower, taker.HeldItem);
+            Assert.True(events.Has(EventIds.Used, giver, TypeIds.Character));
+
+            grid.Step(taker, TurnRight);
+            events = grid.Step(taker, Use);
+            var seed = grid.GetObjectAt<FlowerSeedItem>(new Vector3Int(4, 0, 4));
+            Assert.NotNull(seed);
+            Assert.False(grid.Contains(flower));
+            Assert.IsType<WiltedFlowerItem>(taker.HeldItem);
+            Assert.True(events.Has(EventIds.Created, taker, TypeIds.FlowerSeed));
+
+            grid.Step(taker, Grab);
+            grid.Step(taker, Forward);
+            grid.Step(taker, Grab);
+            Assert.Same(seed, taker.HeldItem);
+            events = grid.Step(taker, Use);
+            var planted = grid.GetObjectAt<PlantedFlowerSeedItem>(new Vector3Int(5, 0, 4));
+            Assert.NotNull(planted);
+            Assert.True(events.Has(EventIds.Planted, taker));
+            grid.Step(taker, Wait);
+            Assert.False(planted.IsDestroyed);
+
+            grid.SetWaterHeight(new Vector3Int(5, 0, 4), 1);
+            grid.Step(taker, Wait);
+            Assert.True(planted.IsDestroyed);
+            var grown = grid.GetObjectAt<FlowerItem>(new Vector3Int(5, 0, 4));
+            Assert.NotNull(grown);
+
+            for (var i = 0; i < FlowerItem.WiltDelay; i++)
+                grid.Step(taker, Wait);
+            Assert.False(grid.Contains(grown));
+            Assert.NotNull(grid.GetObjectAt<WiltedFlowerItem>(new Vector3Int(5, 0, 4)));
+        }
+
+        [Fact]
+        public void FireBurnsOutSpreadsFromATorchAndDestroysWhatBurnsUp()
+        {
+            var grid = World.Flat();
+            var lonely = grid.Place(new FireItem(), 0, 0);
+            var torch = grid.Place(new TorchItem(), 3, 3);
+            var torchFire = grid.Place(new FireItem(), 3, 3);
+            var tree = grid.Place(new TreeItem(), 3, 4);
+            var apple = grid.Place(new AppleItem(), 6, 6);
+            grid.Place(new FireItem(), 6, 6);
+            var runner = new BrivoRo.Animo.Simulation.SimulationRunner(grid);
+
+            for (var i = 0; i < 10; i++)
+                runner.Simulate();
+            Assert.True(lonely.IsDestroyed);
+            Assert.True(apple.IsDestroyed);
+            Assert.Null(grid.GetObjectAt<FireItem>(new Vector3Int(3, 0, 4)));
+
+            for (var i = 10; i <= FireItem.SpreadInterval; i++)
+                runner.Simulate();
+            Assert.NotNull(grid.GetObjectAt<FireItem>(new Vector3Int(3, 0, 4)));
+            for (var i = 0; i < 10; i++)
+                runner.Simulate();
+            Assert.True(tree.IsDestroyed);
+            Assert.Null(grid.GetObjectAt<FireItem>(new Vector3Int(3, 0, 4)));
+            Assert.True(torch.IsLit);
+            Assert.False(torch.IsDestroyed);
+            Assert.False(torchFire.IsDestroyed);
+        }
+
+        [Fact]
+        public void BrushesPaintTheCellAheadAndWaterWashesPaintOff()
+        {
+            var grid = World.Flat();
+            var painter = Holding(grid, new PaintBrushRedItem());
+
+            var events = grid.Step(painter, Use);
+            var red = grid.GetObjectAt<PaintRedItem>(new Vector3Int(3, 0, 4));
+            Assert.NotNull(red);
+            Assert.True(events.Has(EventIds.Created, painter, TypeIds.PaintRed));
+            Assert.True(grid.Step(painter, Use).Has(EventIds.PaintFailed, painter));
+
+            grid.Place(new PaintBrushBlueItem(), 3, 3);
+            grid.Step(painter, Grab);
+            events = grid.Step(painter, Use);
+            Assert.True(red.IsDestroyed);
+            var blue = grid.GetObjectAt<PaintBlueItem>(new Vector3Int(3, 0, 4));
+            Assert.NotNull(blue);
+            Assert.Equal(1, grid.GetObjectsAt<PaintItem>(new Vector3Int(3, 0, 4), null));
+
+            var splasher = Holding(grid, new WaterGunItem(), 3, 5);
+            grid.Step(splasher, TurnAround);
+            events = grid.Step(splasher, Use);
+            Assert.True(blue.IsDestroyed);
+            Assert.True(events.Has(EventIds.DestroyedObject, splasher, TypeIds.PaintBlue));
+        }
     }
 }

@@ -21,6 +21,7 @@ namespace BrivoRo.Animo.Objects.Items
 			const int priority = 1000;
 			var totalPriority = priority + Info.BasePriority;
 			var intent = Intent.GetCharacterIntent(user, totalPriority);
+			intent.GridItemUseTarget = Position;
 			
 			using var pooledList = PooledList<Vector3Int>.Acquire();
 			var list = pooledList.List;
