@@ -34,7 +34,8 @@ namespace BrivoRo.Animo.Tests
         }
 
         /// <summary>
-        /// Runs one step with the given actions and returns the events it reported.
+        /// Runs one step with the given actions (every other character waits) and returns the
+        /// events it reported.
         /// </summary>
         public static List<SimulationEvent> Step(this VoxelGrid grid, params (Character character, CharacterActions action)[] actions)
         {

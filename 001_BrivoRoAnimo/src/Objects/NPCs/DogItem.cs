@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.Items;
+using BrivoRo.Animo.Serialization;
 using BrivoRo.Animo.Simulation.Intents;
 using BrivoRo.Animo.Tools;
 
@@ -70,7 +71,7 @@ namespace BrivoRo.Animo.Objects.NPCs
         [NonSerialized]
         public Vector3Int OldPosition;
         
-        [JsonProperty]
+        [JsonProperty, Reference]
         public Item? HeldItem { get; set; }
         
         public bool DidWalkFail;

@@ -96,7 +96,9 @@ namespace BrivoRo.Animo.Objects.NPCs
         }
         public override CharacterIntent GetUseIntentGrid(Character user)
         {
-            return Intent.GetCharacterIntent(user);
+            var intent = Intent.GetCharacterIntent(user);
+            intent.GridItemUseTarget = Position;
+            return intent;
         }
 
         protected override Intent AutonomousIntent()

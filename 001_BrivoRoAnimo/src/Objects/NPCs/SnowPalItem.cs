@@ -633,7 +633,7 @@ namespace BrivoRo.Animo.Objects.NPCs
 
         public override bool OnSmack(GridObject source, Character causer)
         {
-            this.OnReceiveHit(this);
+            this.OnReceiveHit(source);
             return true;
         }
 
