@@ -41,6 +41,8 @@ namespace BrivoRo.Animo.Tests
             Assert.Equal(DogItem.States.MoveRandomly, dog.State);
             RunUntil(grid, () => dog.State == DogItem.States.Stay);
 
+            grid = World.Flat();
+            dog = grid.Place(new DogItem(), 3, 3);
             dog.IsDecisionOverriden = true;
             dog.DecisionOverride = new[] { DogItem.Decision.TurnRight, DogItem.Decision.MoveForward };
             var before = dog.Transform;
