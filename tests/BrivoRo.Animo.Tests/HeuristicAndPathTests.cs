@@ -24,17 +24,6 @@ namespace BrivoRo.Animo.Tests
             return character;
         }
 
-        /// <summary>
-        /// Runs steps until the goal holds, failing after the given number.
-        /// </summary>
-        private static void RunUntil(VoxelGrid grid, Func<bool> goal, int maxSteps = 40)
-        {
-            var runner = new SimulationRunner(grid);
-            for (var i = 0; i < maxSteps && !goal(); i++)
-                runner.Simulate();
-            Assert.True(goal());
-        }
-
         private static void Wall(VoxelGrid grid, int x, params int[] zs)
         {
             foreach (var z in zs)
@@ -75,7 +64,7 @@ namespace BrivoRo.Animo.Tests
             var axe = grid.Place(new AxeItem(), 4, 2);
             var tree = grid.Place(new TreeItem(), 6, 7);
 
-            RunUntil(grid, () => tree.IsDestroyed);
+            grid.RunUntil(() => tree.IsDestroyed);
             Assert.Same(axe, chopper.HeldItem);
         }
 
@@ -87,7 +76,7 @@ namespace BrivoRo.Animo.Tests
             var gun = grid.Place(new WaterGunItem(), 1, 4);
             var wilted = grid.Place(new WiltedFlowerItem(), 5, 6);
 
-            RunUntil(grid, () => wilted.IsDestroyed);
+            grid.RunUntil(() => wilted.IsDestroyed);
             Assert.Same(gun, waterer.HeldItem);
             Assert.NotNull(grid.GetObjectAt<FlowerItem>(new Vector3Int(5, 0, 6)));
         }
@@ -101,7 +90,7 @@ namespace BrivoRo.Animo.Tests
             var ball = grid.Place(new BallItem(), 4, 5);
             var smacked = false;
 
-            RunUntil(grid, () => smacked |= grid.PendingEvents.Exists(e => e.Is(EventIds.HitWithBat) && e.Target == ball));
+            grid.RunUntil(() => smacked |= grid.PendingEvents.Exists(e => e.Is(EventIds.HitWithBat) && e.Target == ball));
             Assert.IsType<BatItem>(batter.HeldItem);
         }
 
@@ -114,10 +103,10 @@ namespace BrivoRo.Animo.Tests
             var crystal = grid.Place(new ObstacleItem { VariantId = 13 }, 5, 3);
             grid.Place(new ObstacleItem(), 1, 6);
 
-            RunUntil(grid, () => grid.PendingEvents.Exists(e => e.Is(EventIds.Used) && e.Target == crystal));
+            grid.RunUntil(() => grid.PendingEvents.Exists(e => e.Is(EventIds.Used) && e.Target == crystal));
 
             var visitor = grid.Place(new Character(2), chopper.Position.X, chopper.Position.Z - 1);
-            RunUntil(grid, () => visitor.IsStunned, 10);
+            grid.RunUntil(() => visitor.IsStunned, 10);
         }
 
         [Fact]

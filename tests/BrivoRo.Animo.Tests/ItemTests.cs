@@ -16,23 +16,11 @@ namespace BrivoRo.Animo.Tests
     /// </summary>
     public class ItemTests
     {
-        /// <summary>
-        /// A character at (3, 3) facing +Z, holding the given item.
-        /// </summary>
-        private static Character Holding(VoxelGrid grid, Item item, int x = 3, int z = 3)
-        {
-            var character = grid.Place(new Character(grid.Characters.Count + 1), x, z);
-            grid.Place(item, x, z);
-            grid.Step(character, Grab);
-            Assert.Same(item, character.HeldItem);
-            return character;
-        }
-
         [Fact]
         public void AxeSlashesItemsAndLeavesWhatCannotBeDestroyed()
         {
             var grid = World.Flat();
-            var user = Holding(grid, new AxeItem());
+            var user = grid.Holding(new AxeItem());
             var obstacle = grid.Place(new ObstacleItem(), 3, 4);
 
             var events = grid.Step(user, Use);
@@ -49,7 +37,7 @@ namespace BrivoRo.Animo.Tests
         public void BatSmacksWhatStandsAheadOneCellAway()
         {
             var grid = World.Flat();
-            var user = Holding(grid, new BatItem());
+            var user = grid.Holding(new BatItem());
             var tree = grid.Place(new TreeItem(), 3, 4);
 
             var events = grid.Step(user, Use);
@@ -67,7 +55,7 @@ namespace BrivoRo.Animo.Tests
         {
             var grid = World.Flat();
             grid.AddBlockAt(new Vector3Int(3, 0, 4));
-            var digger = Holding(grid, new ShovelItem());
+            var digger = grid.Holding(new ShovelItem());
             var apple = grid.Place(new AppleItem(), 3, 4);
 
             var events = grid.Step(digger, Use);
@@ -78,7 +66,7 @@ namespace BrivoRo.Animo.Tests
             Assert.False(grid.HasFloorAt(new Vector3Int(3, 0, 4)));
             Assert.False(grid.Step(digger, Use).Has(EventIds.DestroyedBlock, digger));
 
-            var builder = Holding(grid, new BlockMakerItem(), 1, 3);
+            var builder = grid.Holding(new BlockMakerItem(), 1, 3);
             var seed = grid.Place(new FlowerSeedItem(), 1, 4);
             events = grid.Step(builder, Use);
             Assert.Equal(1, grid.GetFloorOrZeroHeightPosition(new Vector3Int(1, 0, 4)).Y);
@@ -95,7 +83,7 @@ namespace BrivoRo.Animo.Tests
         public void FluteLocksItsPlayerWhileItPlays()
         {
             var grid = World.Flat();
-            var player = Holding(grid, new FluteItem());
+            var player = grid.Holding(new FluteItem());
 
             Assert.True(grid.Step(player, Use).Has(EventIds.Used, player, TypeIds.None));
             for (var i = 0; i < 3; i++)
@@ -128,7 +116,7 @@ namespace BrivoRo.Animo.Tests
         public void ThrownBallLandsAndAKickedOneMovesOn()
         {
             var grid = World.Flat(9);
-            var thrower = Holding(grid, new BallItem(), 3, 1);
+            var thrower = grid.Holding(new BallItem(), 3, 1);
             var ball = (BallItem)thrower.HeldItem;
 
             var events = grid.Step(thrower, Use);
@@ -149,7 +137,7 @@ namespace BrivoRo.Animo.Tests
         public void BallBouncesOffWhatItHitsAndFliesOnOverLightItems()
         {
             var grid = World.Flat(16);
-            var thrower = Holding(grid, new BallItem(), 3, 1);
+            var thrower = grid.Holding(new BallItem(), 3, 1);
             var ball = (BallItem)thrower.HeldItem;
             grid.Place(new TreeItem(), 3, 3);
 
@@ -184,13 +172,13 @@ namespace BrivoRo.Animo.Tests
         public void GunsPlaceFireAndSplashWater()
         {
             var grid = World.Flat();
-            var firer = Holding(grid, new FireGunItem(), 1, 1);
+            var firer = grid.Holding(new FireGunItem(), 1, 1);
             var events = grid.Step(firer, Use);
             var fire = grid.GetObjectAt<FireItem>(new Vector3Int(1, 0, 2));
             Assert.NotNull(fire);
             Assert.True(events.Has(EventIds.Created, firer, TypeIds.Fire));
 
-            var splasher = Holding(grid, new WaterGunItem(), 1, 3);
+            var splasher = grid.Holding(new WaterGunItem(), 1, 3);
             grid.Step(splasher, TurnAround);
             events = grid.Step(splasher, Use);
             Assert.True(fire.IsDestroyed);
@@ -258,7 +246,7 @@ namespace BrivoRo.Animo.Tests
         public void ApplesPlantSproutsThatWaterGrowsIntoTreesThatDropApples()
         {
             var grid = World.Flat();
-            var gardener = Holding(grid, new AppleItem());
+            var gardener = grid.Holding(new AppleItem());
 
             var events = grid.Step(gardener, Use);
             var sprout = grid.GetObjectAt<SproutItem>(new Vector3Int(3, 0, 4));
@@ -287,7 +275,7 @@ namespace BrivoRo.Animo.Tests
         public void FlowersAreGiftedTurnedIntoSeedsOrWiltAndSeedsGrowInWater()
         {
             var grid = World.Flat();
-            var giver = Holding(grid, new FlowerItem());
+            var giver = grid.Holding(new FlowerItem());
             var flower = giver.HeldItem;
             var taker = grid.Place(new Character(2), 3, 4);
 
@@ -360,7 +348,7 @@ namespace BrivoRo.Animo.Tests
         public void BrushesPaintTheCellAheadAndWaterWashesPaintOff()
         {
             var grid = World.Flat();
-            var painter = Holding(grid, new PaintBrushRedItem());
+            var painter = grid.Holding(new PaintBrushRedItem());
 
             var events = grid.Step(painter, Use);
             var red = grid.GetObjectAt<PaintRedItem>(new Vector3Int(3, 0, 4));
@@ -376,7 +364,7 @@ namespace BrivoRo.Animo.Tests
             Assert.NotNull(blue);
             Assert.Equal(1, grid.GetObjectsAt<PaintItem>(new Vector3Int(3, 0, 4), null));
 
-            var splasher = Holding(grid, new WaterGunItem(), 3, 5);
+            var splasher = grid.Holding(new WaterGunItem(), 3, 5);
             grid.Step(splasher, TurnAround);
             events = grid.Step(splasher, Use);
             Assert.True(blue.IsDestroyed);

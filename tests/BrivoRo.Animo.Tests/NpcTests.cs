@@ -16,22 +16,6 @@ namespace BrivoRo.Animo.Tests
     /// </summary>
     public class NpcTests
     {
-        private static void RunUntil(VoxelGrid grid, Func<bool> goal, int maxSteps = 30)
-        {
-            var runner = new SimulationRunner(grid);
-            for (var i = 0; i < maxSteps && !goal(); i++)
-                runner.Simulate();
-            Assert.True(goal());
-        }
-
-        private static Character Holding(VoxelGrid grid, Item item, int x, int z, int id = 1)
-        {
-            var character = grid.Place(new Character(id), x, z);
-            grid.Place(item, x, z);
-            grid.Step(character, Grab);
-            return character;
-        }
-
         [Fact]
         public void DogStaysThenWandersAndFollowsOverriddenDecisions()
         {
@@ -39,7 +23,7 @@ namespace BrivoRo.Animo.Tests
             var dog = grid.Place(new DogItem(), 3, 3);
             grid.Step();
             Assert.Equal(DogItem.States.MoveRandomly, dog.State);
-            RunUntil(grid, () => dog.State == DogItem.States.Stay);
+            grid.RunUntil(() => dog.State == DogItem.States.Stay);
 
             grid = World.Flat();
             dog = grid.Place(new DogItem(), 3, 3);
@@ -62,7 +46,7 @@ namespace BrivoRo.Animo.Tests
             var target = new Vector3Int(5, 0, 1);
 
             dog.ForceMove(target, true);
-            RunUntil(grid, () => dog.Position == target);
+            grid.RunUntil(() => dog.Position == target);
             grid.Step();
             Assert.Equal(DogItem.States.Stay, dog.State);
 
@@ -89,9 +73,9 @@ namespace BrivoRo.Animo.Tests
             Assert.True(events.Has(EventIds.Used, petter, TypeIds.None));
             Assert.Same(dog, petter.ItemInUse);
 
-            RunUntil(grid, () => dog.PetState == DogItem.PetStates.MovingAfterPet);
+            grid.RunUntil(() => dog.PetState == DogItem.PetStates.MovingAfterPet);
             Assert.Null(petter.ItemInUse);
-            RunUntil(grid, () => dog.PetState == DogItem.PetStates.Wait);
+            grid.RunUntil(() => dog.PetState == DogItem.PetStates.Wait);
             Assert.True(Vector3Int.Distance(dog.Position, new Vector3Int(4, 0, 4)) > 3);
         }
 
@@ -99,17 +83,17 @@ namespace BrivoRo.Animo.Tests
         public void DogFetchesAThrownBallAndBringsItBack()
         {
             var grid = World.Flat(9);
-            var thrower = Holding(grid, new BallItem(), 4, 1);
+            var thrower = grid.Holding(new BallItem(), 4, 1);
             var ball = (BallItem)thrower.HeldItem;
             var dog = grid.Place(new DogItem(), 7, 7);
             dog.ForceMove(dog.Position, false);
             grid.Step();
 
             grid.Step(thrower, Use);
-            RunUntil(grid, () => dog.State == DogItem.States.Fetch);
-            RunUntil(grid, () => dog.HeldItem == ball);
+            grid.RunUntil(() => dog.State == DogItem.States.Fetch);
+            grid.RunUntil(() => dog.HeldItem == ball);
             Assert.Same(dog, ball.Holder);
-            RunUntil(grid, () => dog.HeldItem == null);
+            grid.RunUntil(() => dog.HeldItem == null);
             Assert.True(ball.IsOnGrid);
             Assert.True(Vector2Int.ManhattanDistance(ball.Position.XZ(), thrower.Position.XZ()) <= 1);
         }
@@ -129,7 +113,7 @@ namespace BrivoRo.Animo.Tests
             var fire = grid.GetObjectAt<FireItem>(salamander.Position);
             Assert.NotNull(fire);
 
-            var feeder = Holding(grid, new AppleItem(), 3, 2);
+            var feeder = grid.Holding(new AppleItem(), 3, 2);
             var events = grid.Step(feeder, Use);
             Assert.True(salamander.HasBeenFed);
             Assert.True(events.Has(EventIds.Fed, feeder, TypeIds.Salamander));
@@ -146,7 +130,7 @@ namespace BrivoRo.Animo.Tests
             grid.Step();
             Assert.False(seedFire.IsDestroyed);
 
-            var splasher = Holding(grid, new WaterGunItem(), 4, 3, 2);
+            var splasher = grid.Holding(new WaterGunItem(), 4, 3, 2);
             grid.Step(splasher, TurnLeft);
             events = grid.Step(splasher, Use);
             Assert.True(salamander.RemainingSilence > 0);
@@ -159,12 +143,12 @@ namespace BrivoRo.Animo.Tests
             var grid = World.Flat();
             var salamander = grid.Place(new SalamanderItem(), 3, 3);
             var start = salamander.Position;
-            RunUntil(grid, () => salamander.Position != start);
+            grid.RunUntil(() => salamander.Position != start);
 
             var boxed = grid.Place(new SalamanderItem(), 0, 6);
             grid.Place(new ObstacleItem(), 1, 6);
             grid.Place(new ObstacleItem(), 0, 5);
-            RunUntil(grid, () => boxed.DidWalkFail);
+            grid.RunUntil(() => boxed.DidWalkFail);
             Assert.Equal(new Vector3Int(0, 0, 6), boxed.Position);
         }
 
@@ -177,16 +161,16 @@ namespace BrivoRo.Animo.Tests
 
             grid.Step();
             Assert.Equal(SnowPalItem.States.Aim, pal.State);
-            RunUntil(grid, () => pal.State == SnowPalItem.States.Throw);
+            grid.RunUntil(() => pal.State == SnowPalItem.States.Throw);
             Assert.Equal(Vector3Int.Left, pal.Direction);
-            RunUntil(grid, () => target.IsStunned, 5);
+            grid.RunUntil(() => target.IsStunned, 5);
             Assert.Equal(SnowPalItem.Decision.ThrowSnowball, pal.LatestDecision);
 
             grid.Step();
             Assert.Equal(SnowPalItem.States.Flee, pal.State);
             var near = grid.Place(new Character(2), 5, 1);
             var before = pal.Position;
-            RunUntil(grid, () => pal.Position != before, 5);
+            grid.RunUntil(() => pal.Position != before, 5);
             Assert.True(Vector2Int.ManhattanDistance(pal.Position.XZ(), near.Position.XZ()) > 1);
         }
 
@@ -199,11 +183,11 @@ namespace BrivoRo.Animo.Tests
             Assert.Equal(SnowPalItem.States.Wander, pal.State);
 
             pal.ForceMove(new Vector3Int(4, 0, 7));
-            RunUntil(grid, () => pal.Position == new Vector3Int(4, 0, 7));
+            grid.RunUntil(() => pal.Position == new Vector3Int(4, 0, 7));
             grid.Step();
             Assert.Equal(SnowPalItem.States.Idle, pal.State);
 
-            var batter = Holding(grid, new BatItem(), 2, 7);
+            var batter = grid.Holding(new BatItem(), 2, 7);
             pal.State = SnowPalItem.States.Asleep;
             grid.Step(batter, TurnRight);
             grid.Step(batter, Forward);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using BrivoRo.Animo.Grid;
@@ -47,6 +48,29 @@ namespace BrivoRo.Animo.Tests
 
         public static List<SimulationEvent> Step(this VoxelGrid grid, Character character, CharacterActions action)
             => grid.Step((character, action));
+
+        /// <summary>
+        /// A character at (x, z) facing +Z that has picked up the given item.
+        /// </summary>
+        public static Character Holding(this VoxelGrid grid, Item item, int x = 3, int z = 3, int? id = null)
+        {
+            var character = grid.Place(new Character(id ?? grid.Characters.Count + 1), x, z);
+            grid.Place(item, x, z);
+            grid.Step(character, CharacterActions.Grab);
+            Xunit.Assert.Same(item, character.HeldItem);
+            return character;
+        }
+
+        /// <summary>
+        /// Runs steps until the goal holds, failing after maxSteps.
+        /// </summary>
+        public static void RunUntil(this VoxelGrid grid, Func<bool> goal, int maxSteps = 40)
+        {
+            var runner = new SimulationRunner(grid);
+            for (var i = 0; i < maxSteps && !goal(); i++)
+                runner.Simulate();
+            Xunit.Assert.True(goal());
+        }
 
         public static bool Has(this List<SimulationEvent> events, EventIds id, Character causer, TypeIds? target = null)
             => events.Any(e => e.EventId == id && e.Causer == causer && (target == null || e.TargetTypeId == target));

@@ -36,6 +36,8 @@ namespace BrivoRo.Animo.Serialization
             return grid;
         }
 
+        // Json.NET hands its context to converters only as a StreamingContext.
+#pragma warning disable SYSLIB0050
         private static JsonSerializer CreateSerializer(GridContext context) => new JsonSerializer
         {
             ContractResolver = Resolver,
@@ -43,6 +45,7 @@ namespace BrivoRo.Animo.Serialization
             ReferenceLoopHandling = ReferenceLoopHandling.Serialize,
             Context = new StreamingContext(StreamingContextStates.All, context),
         };
+#pragma warning restore SYSLIB0050
 
         private static readonly GridContractResolver Resolver = new GridContractResolver();
 
