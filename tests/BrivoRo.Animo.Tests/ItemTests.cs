@@ -370,5 +370,39 @@ namespace BrivoRo.Animo.Tests
             Assert.True(blue.IsDestroyed);
             Assert.True(events.Has(EventIds.DestroyedObject, splasher, TypeIds.PaintBlue));
         }
+
+        [Fact]
+        public void BatSwingOnABallsPathPushesTheBall()
+        {
+            var grid = World.Flat(9);
+            var thrower = grid.Holding(new BallItem(), 1, 1);
+            var ball = (BallItem)thrower.HeldItem;
+            var batter = grid.Holding(new BatItem(), 0, 2);
+            grid.Step(batter, TurnRight);
+
+            var events = grid.Step((thrower, Use), (batter, Use));
+            Assert.Equal(BallItem.BallResult.Pushed, ball.Result);
+            Assert.False(ball.IsOnGrid);
+            Assert.True(events.Has(EventIds.Used, batter));
+
+            grid.Step(thrower, Wait);
+            Assert.True(ball.IsOnGrid);
+            Assert.Equal(new Vector3Int(4, 0, 2), ball.Position);
+        }
+
+        [Fact]
+        public void BallThroughFireSetsFireWhereItHitsSomethingBurnable()
+        {
+            var grid = World.Flat(9);
+            var thrower = grid.Holding(new BallItem(), 3, 1);
+            var ball = (BallItem)thrower.HeldItem;
+            grid.Place(new FireItem(), 3, 2);
+            grid.Place(new AppleItem(), 3, 4);
+
+            var events = grid.Step(thrower, Use);
+            Assert.True(ball.IsCarryingFire);
+            Assert.NotNull(grid.GetObjectAt<FireItem>(new Vector3Int(3, 0, 4)));
+            Assert.True(events.Has(EventIds.Created, thrower, TypeIds.Fire));
+        }
     }
 }

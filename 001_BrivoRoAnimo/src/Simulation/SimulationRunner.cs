@@ -95,6 +95,12 @@ namespace BrivoRo.Animo.Simulation
 				// bucket. Two intents that share any cell each see the other as a conflict.
 				foreach (Intent intent2 in _tieCache)
 				{
+					// An intent that an earlier handler of this bucket removed is disposed and
+					// has no source; it neither acts nor conflicts.
+					if (intent2.Source == null)
+					{
+						continue;
+					}
 					_conflicts.Clear();
 					foreach (Vector3Int key2 in intent2.Positions)
 					{
@@ -103,7 +109,7 @@ namespace BrivoRo.Animo.Simulation
 						{
 							foreach (Intent intent3 in list4)
 							{
-								if (intent3 != intent2)
+								if (intent3 != intent2 && intent3.Source != null)
 								{
 									_conflicts.Add(intent3);
 								}
