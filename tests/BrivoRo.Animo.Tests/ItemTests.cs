@@ -1,5 +1,4 @@
 using System.Linq;
-using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Items;

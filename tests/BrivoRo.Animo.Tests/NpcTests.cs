@@ -1,10 +1,8 @@
-using System;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Items;
 using BrivoRo.Animo.Objects.NPCs;
-using BrivoRo.Animo.Simulation;
 using BrivoRo.Animo.Simulation.Events;
 using Xunit;
 using static BrivoRo.Animo.Objects.CharacterActions;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Learning.Observations;
 using BrivoRo.Animo.Learning.Observations.Primitives;
 using BrivoRo.Animo.Numerics;

@@ -1,4 +1,3 @@
-using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Learning.Rewards;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;

@@ -3,7 +3,6 @@ using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Objects.Items;
-using BrivoRo.Animo.Objects.NPCs;
 using Xunit;
 
 namespace BrivoRo.Animo.Tests

@@ -77,7 +77,6 @@ namespace BrivoRo.Animo.Numerics
         public static Vector3Int operator -(Vector3Int a, Vector3Int b) => new Vector3Int(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3Int operator -(Vector3Int a) => new Vector3Int(-a.X, -a.Y, -a.Z);
         public static Vector3Int operator *(Vector3Int a, int b) => new Vector3Int(a.X * b, a.Y * b, a.Z * b);
-        public static Vector3Int operator *(int a, Vector3Int b) => b * a;
         public static Vector3Int operator /(Vector3Int a, int b) => new Vector3Int(a.X / b, a.Y / b, a.Z / b);
         public static bool operator ==(Vector3Int a, Vector3Int b) => a.Equals(b);
         public static bool operator !=(Vector3Int a, Vector3Int b) => !a.Equals(b);
