@@ -132,5 +132,23 @@ namespace BrivoRo.Animo.Tests
             var other = arrived == first ? second : first;
             Assert.NotEqual(2, other.Position.Z);
         }
+
+        [Fact]
+        public void CharacterThatDidNotMoveReportsNoMovedSelf()
+        {
+            var grid = World.Flat();
+            var atEdge = grid.Place(new Character(1), 5, 0, Vector3Int.Back);
+            var events = grid.Step(atEdge, Forward);
+            Assert.Equal(new Vector3Int(5, 0, 0), atEdge.Position);
+            Assert.False(events.Has(EventIds.MovedSelf, atEdge));
+            Assert.True(events.Has(EventIds.StayedOnSameBlock, atEdge));
+
+            var first = grid.Place(new Character(2), 2, 1);
+            var second = grid.Place(new Character(3), 2, 3, Vector3Int.Back);
+            var third = grid.Place(new Character(4), 1, 2, Vector3Int.Right);
+            events = grid.Step((first, Forward), (second, Forward), (third, Forward));
+            foreach (var character in new[] { first, second, third })
+                Assert.Equal(character.Position.Z == 2 && character.Position.X == 2, events.Has(EventIds.MovedSelf, character));
+        }
     }
 }

@@ -85,6 +85,23 @@ namespace BrivoRo.Animo.Tests
         }
 
         [Fact]
+        public void WiggledFloorsStayBelowMaxHeightWithWhatStandsOnThem()
+        {
+            var grid = World.Flat(6);
+            for (var x = 0; x < 6; x++)
+            for (var z = 0; z < 6; z++)
+                while (grid.AddBlockAt(new Vector3Int(x, 0, z))) { }
+            var character = grid.Place(new Character(1), 2, 2);
+
+            for (var i = 0; i < 30; i++)
+                grid.WiggleBlocks(new Wiggle(1f, 1));
+
+            foreach (var floor in Floors(grid))
+                Assert.True(floor < grid.MaxHeight);
+            Assert.True(grid.IsInRange(character.Position));
+        }
+
+        [Fact]
         public void EndConditionsEndAtTheStepLimitAndWithoutRequiredItemsOrDryCharacters()
         {
             var grid = World.Flat();

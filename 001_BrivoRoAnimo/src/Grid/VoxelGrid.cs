@@ -581,8 +581,9 @@ namespace BrivoRo.Animo.Grid
                     var newPos1 = posY + amount;
                     
                     
-                    // Any result below zero becomes "no floor", so the floor never goes negative.
-                    SetFloorHeightAtPosition(pos, newPos1 < 0 ? (int?) null : newPos1);
+                    // Any result below zero becomes "no floor", so the floor never goes negative,
+                    // and a floor stays below MaxHeight, as AddBlockAt keeps it.
+                    SetFloorHeightAtPosition(pos, newPos1 < 0 ? (int?) null : Math.Min(newPos1, MaxHeight - 1));
                 }
             }
         }

@@ -411,13 +411,13 @@ namespace BrivoRo.Animo.Objects
             }
 
             var adjustedRelativeMove = ValidateMove(characterIntent.RelativeMoveTarget, out var absoluteMove);
-            // The move is skipped when the floor lookup resolves back to the current cell, so
-            // MovedSelf is never reported for a non-move.
+            // The move is skipped when the floor lookup resolves back to the current cell, and
+            // MovedSelf is reported only when the character was placed, so never for a non-move.
             if (adjustedRelativeMove != null && absoluteMove != Position)
             {
                 var oldPosition = Position;
-                TrySetPosition(absoluteMove);
-                MovedSelf(oldPosition);
+                if (TrySetPosition(absoluteMove) == PlacementResults.Placed)
+                    MovedSelf(oldPosition);
             }
         }
 
@@ -590,8 +590,8 @@ namespace BrivoRo.Animo.Objects
                 // grid may have changed since the intent was validated.
                 newPosition = Grid.GetFloorOrZeroHeightPosition(newPosition);
                 var oldPosition = Position;
-                TrySetPosition(newPosition);
-                MovedSelf(oldPosition);
+                if (TrySetPosition(newPosition) == PlacementResults.Placed)
+                    MovedSelf(oldPosition);
             }
 
             if (intent.WillGrab)
