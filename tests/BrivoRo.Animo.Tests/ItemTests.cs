@@ -47,6 +47,10 @@ namespace BrivoRo.Animo.Tests
             events = grid.Step(user, Use);
             Assert.True(events.Has(EventIds.Used, user));
             Assert.Equal(new Vector3Int(3, 0, 5), tree.Position);
+
+            var victim = grid.Place(new Character(2), 3, 4);
+            grid.Step(user, Use);
+            Assert.Equal(BatItem.StunDuration, victim.StunDuration);
         }
 
         [Fact]
@@ -164,6 +168,26 @@ namespace BrivoRo.Animo.Tests
             grid.Step(thrower, Wait);
             Assert.Equal(BallItem.BallResult.Land, ball.Result);
             Assert.Equal(new Vector3Int(14, 0, 2), ball.Position);
+            Assert.Empty(grid.Objects.OfType<BounceResolution>());
+        }
+
+        [Fact]
+        public void BallWithNoCellToLandOnHangsThenComesDown()
+        {
+            var grid = World.Flat(8);
+            var thrower = grid.Holding(new BallItem(), 1, 5);
+            var ball = (BallItem)thrower.HeldItem;
+            grid.Step(thrower, TurnRight);
+            for (var x = 3; x <= 5; x++)
+                grid.Place(new AppleItem(), x, 5);
+            grid.Place(new TreeItem(), 6, 5);
+
+            grid.Step(thrower, Use);
+            grid.Step(thrower, Wait);
+            Assert.Equal(BallItem.BallResult.BounceRepeat, ball.Result);
+            grid.Step(thrower, Wait);
+            Assert.Equal(BallItem.BallResult.BounceLand, ball.Result);
+            Assert.True(ball.IsOnGrid);
             Assert.Empty(grid.Objects.OfType<BounceResolution>());
         }
 
@@ -289,6 +313,7 @@ namespace BrivoRo.Animo.Tests
             Assert.False(grid.Contains(flower));
             Assert.IsType<WiltedFlowerItem>(taker.HeldItem);
             Assert.True(events.Has(EventIds.Created, taker, TypeIds.FlowerSeed));
+            Assert.True(grid.Step(taker, Use).Has(EventIds.UseFailed, taker));
 
             grid.Step(taker, Grab);
             grid.Step(taker, Forward);

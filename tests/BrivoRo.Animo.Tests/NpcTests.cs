@@ -112,8 +112,12 @@ namespace BrivoRo.Animo.Tests
             Assert.NotNull(fire);
 
             var feeder = grid.Holding(new AppleItem(), 3, 2);
+            var apple = feeder.HeldItem;
             var events = grid.Step(feeder, Use);
             Assert.True(salamander.HasBeenFed);
+            Assert.True(apple.IsDestroyed);
+            Assert.Same(apple, feeder.ItemUsedThisTurn);
+            Assert.Single(events, e => e.Is(EventIds.DestroyedObject) && e.Causer == feeder);
             Assert.True(events.Has(EventIds.Fed, feeder, TypeIds.Salamander));
             Assert.Null(feeder.HeldItem);
             grid.Step();

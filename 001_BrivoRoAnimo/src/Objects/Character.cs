@@ -776,7 +776,7 @@ namespace BrivoRo.Animo.Objects
             if (IsStunned)
                 return base.OnSmack(source, causer);
 
-            Stun(causer, StunDuration);
+            Stun(causer, BatItem.StunDuration);
 
             return true;
         }

@@ -74,13 +74,9 @@ namespace BrivoRo.Animo.Objects.Items
 			// intent was built.
 			if (!user.Position.IsValidYDelta(salamander.Position)) return;
 
+			// Feed destroys the apple and reports it.
 			salamander.Feed(user, this);
 			user.UsedItem(this, salamander);
-			
-			// Position is captured before Destroy so the destruction report still has the tile.
-			var position = Position;
-			Destroy();
-			user.DestroyedObject(this, position);
 		}
 
 		private void PlantSprout(Character user, Vector3Int position)

@@ -122,8 +122,8 @@ namespace BrivoRo.Animo.Objects.Items
 		}
 
 		/// <summary>
-		/// Walks up to BounceRange tiles from startPosition; if nothing stops the ball it ends as a
-		/// bounce at the last tile checked.
+		/// Walks up to BounceRange tiles from startPosition; if no tile lets the ball land it ends as a
+		/// bounce in the air at the last tile checked.
 		/// </summary>
 		public void PrepareBounceLanding(BallPhysics physics, Vector3Int aimDirection, Vector3Int startPosition, Func<Vector3Int, bool> willLand)
 		{
@@ -141,6 +141,7 @@ namespace BrivoRo.Animo.Objects.Items
 			}
             
 			physics.BouncePosition = position;
+			physics.AirPosition = position;
 		}
 
 		public void ApplyFire(Vector3Int position, Character source)

@@ -19,7 +19,7 @@ namespace BrivoRo.Animo.Objects.Items
 		public override CharacterIntent GetUseIntentHeld(Character user)
 		{
 			// Targets from the flower's own position and direction, not the user's.
-			var result = Intent.GetCharacterIntent(this, 100000, Position + Direction);
+			var result = Intent.GetCharacterIntent(user, 100000, Position + Direction);
 			result.HeldItemUseTarget = result.Positions[0];
 
 			return result;

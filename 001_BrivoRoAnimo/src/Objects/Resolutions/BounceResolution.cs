@@ -177,8 +177,7 @@ namespace BrivoRo.Animo.Objects.Resolutions
             }
             else
             {
-                // Neither push nor landing means a hang; AirPosition must then be set, or Value
-                // throws.
+                // Neither push nor landing means a hang at AirPosition.
                 Vector3Int airPosition = Ball.Physics.AirPosition.Value;
                 Vector3Int airDirection = (airPosition - Ball.Physics.StartPosition).ToUnitDirection();
                 BallPosition = airPosition;
