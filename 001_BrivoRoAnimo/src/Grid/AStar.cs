@@ -88,7 +88,7 @@ namespace BrivoRo.Animo.Grid
 			return false;
 		}
 
-		private static bool StandardTraversal(VoxelGrid grid, Vector3Int from, Vector3Int to)
+		internal static bool StandardTraversal(VoxelGrid grid, Vector3Int from, Vector3Int to)
 		{
 			if (grid.GetGroundMaterialAt(to) == GroundMaterials.DeepWater)
 				return false;

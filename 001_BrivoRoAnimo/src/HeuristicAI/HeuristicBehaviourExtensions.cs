@@ -169,7 +169,7 @@ namespace BrivoRo.Animo.HeuristicAI
             }
 
             // Follows the path where one exists; else the step that comes closest.
-            var nextStep = AStar.GetNextStepTo(grid, cell, targetPos);
+            var nextStep = AStar.GetNextStepTo(grid, cell, targetPos, TraversalTo(targetPos));
 
             var delta = character.Transform.GetRelativePosition(nextStep);
             var (dx, _, dz) = delta;
@@ -298,10 +298,16 @@ namespace BrivoRo.Animo.HeuristicAI
             {
                 // The full path is computed but only its first cell is used. An empty path gives
                 // Wait.
-                AStar.GetPathTo(grid, character.Position, targetCell, path);
+                AStar.GetPathTo(grid, character.Position, targetCell, path, TraversalTo(targetCell));
                 return GetActionForPath(character, path);
             }
         }
+
+        /// <summary>
+        /// AStar's standard rule, with the target's own column allowed, as a target occupies its cell.
+        /// </summary>
+        private static AStar.TraversalCheck TraversalTo(Vector3Int target)
+            => (grid, from, to) => to.XZ() == target.XZ() || AStar.StandardTraversal(grid, from, to);
 
         private static CharacterActions GetLookAtAction(Character character, Vector3Int cell)
         {
