@@ -1,5 +1,6 @@
 using BrivoRo.Animo.Learning.Rewards;
 using BrivoRo.Animo.Objects;
+using Newtonsoft.Json;
 
 namespace BrivoRo.Animo.Data
 {
@@ -17,8 +18,9 @@ namespace BrivoRo.Animo.Data
         public string Signature => $"{FunctionId}_{TargetTypeId}";
 
         /// <summary>
-        /// The reward is looked up on every access.
+        /// The reward is looked up on every access, so it is not saved.
         /// </summary>
+        [JsonIgnore]
         public Reward Reward => Reward.GetReward(FunctionId);
 
         public RewardFunctionData(RewardIds functionId, TypeIds targetTypeId, float scale)

@@ -41,11 +41,13 @@ namespace BrivoRo.Animo.Tests
 
             var events = grid.Step(walker, Forward);
             Assert.True(Earns(RewardIds.GotCloser, walker, events, TypeIds.Tree));
+            Assert.True(Earns(RewardIds.MoveCloserToOtherAgents, walker, events));
             Assert.False(Earns(RewardIds.GotFarther, walker, events, TypeIds.Tree));
             Assert.False(Earns(RewardIds.GotCloser, other, events, TypeIds.Tree));
             Assert.True(Earns(RewardIds.StayedOnSameBlock, other, events));
 
             events = grid.Step(walker, Forward);
+            Assert.False(Earns(RewardIds.MoveCloserToOtherAgents, walker, events));
             Assert.True(Earns(RewardIds.GotHigher, walker, events));
             Assert.False(Earns(RewardIds.GotLower, walker, events));
             grid.Step(walker, TurnAround);
@@ -75,6 +77,7 @@ namespace BrivoRo.Animo.Tests
             Assert.True(Earns(RewardIds.Used, walker, events, TypeIds.Axe));
             Assert.True(Earns(RewardIds.UseItemOnAgent, walker, events, TypeIds.Axe));
             Assert.False(Earns(RewardIds.UseItemOnAgent, other, events, TypeIds.Axe));
+            Assert.True(Earns(RewardIds.StunnedOther, walker, events));
             Assert.True(Earns(RewardIds.IsStunned, other, grid.Step(other, Forward)));
 
             grid.Step(walker, TurnRight);
@@ -82,6 +85,24 @@ namespace BrivoRo.Animo.Tests
             events = grid.Step(walker, Use);
             Assert.True(Earns(RewardIds.DestroyedObject, walker, events, TypeIds.Tree));
             Assert.False(Earns(RewardIds.DestroyedObject, walker, events, TypeIds.Apple));
+        }
+
+        [Fact]
+        public void RewardsNameWhatWasPlantedIgnitedOrHitWithASnowball()
+        {
+            var grid = World.Flat();
+            var planter = grid.Holding(new AppleItem(), 1, 1);
+            Assert.True(Earns(RewardIds.Planted, planter, grid.Step(planter, Use), TypeIds.Apple));
+            var sower = grid.Holding(new FlowerSeedItem(), 3, 1);
+            Assert.True(Earns(RewardIds.Planted, sower, grid.Step(sower, Use), TypeIds.FlowerSeed));
+
+            var firer = grid.Holding(new FireGunItem(), 5, 1);
+            grid.Place(new AppleItem(), 5, 2);
+            Assert.True(Earns(RewardIds.Ignited, firer, grid.Step(firer, Use), TypeIds.Apple));
+
+            var thrower = grid.Holding(new SmallSnowballItem(), 1, 4);
+            grid.Place(new Character(9), 1, 5);
+            Assert.True(Earns(RewardIds.HitWithSnowball, thrower, grid.Step(thrower, Use), TypeIds.Character));
         }
 
         private static NewReward Rule(RewardSource source, Interaction interaction, RewardTarget? target = null, RewardAmounts amount = RewardAmounts.Plus1)
@@ -136,6 +157,37 @@ namespace BrivoRo.Animo.Tests
             grid.Step((walker, Use), (other, Wait));
             Assert.True(becomeStunned.Evaluate(other));
             Assert.False(becomeStunned.Evaluate(walker));
+        }
+
+        [Fact]
+        public void DestroyRulesEarnOnAnythingBlocksOrItemsAndHugOnTheSourceCharacter()
+        {
+            var grid = World.Flat();
+            var actions = RewardSource.Intrinsic(IntrinsicCategories.Actions);
+            var destroy = ObjectInfos.IntrinsicInteractions[IntrinsicCategories.Actions].Get(ActionInteractions.Destroy);
+            var anything = Rule(actions, destroy, RewardTarget.Anything());
+            var block = Rule(actions, destroy, RewardTarget.Block());
+            var apple = Rule(actions, destroy, RewardTarget.Item(TypeIds.Apple));
+
+            var digger = grid.Holding(new ShovelItem(), 1, 1);
+            grid.AddBlockAt(new Vector3Int(1, 0, 2));
+            grid.Step(digger, Use);
+            Assert.True(block.Evaluate(digger));
+            Assert.False(anything.Evaluate(digger));
+
+            var chopper = grid.Holding(new AxeItem(), 4, 1);
+            grid.Place(new AppleItem(), 4, 2);
+            grid.Step(chopper, Use);
+            Assert.True(anything.Evaluate(chopper));
+            Assert.True(apple.Evaluate(chopper));
+            Assert.False(block.Evaluate(chopper));
+
+            var hug = Rule(RewardSource.Character(8), TypeIds.Character.GetInteraction(CharacterInteractions.Hug));
+            var hugger = grid.Place(new Character(7), 1, 4);
+            grid.Place(new Character(8), 1, 5);
+            grid.Step(hugger, Use);
+            Assert.True(hug.IsValid);
+            Assert.True(hug.Evaluate(hugger));
         }
 
         [Fact]

@@ -157,6 +157,9 @@ namespace BrivoRo.Animo.Tests
             Assert.Same(Reward.GetReward(RewardIds.GotCloser), data.Reward);
             Assert.Equal(5f, data.Scale);
             Assert.Equal("GotCloser_None", data.Signature);
+
+            var loaded = Serializer.FromJson<RewardFunctionData>(Serializer.ToJson(new RewardFunctionData(RewardIds.Held, TypeIds.Axe, 2f)));
+            Assert.Equal(new RewardFunctionData(RewardIds.Held, TypeIds.Axe, 2f), loaded);
         }
     }
 }

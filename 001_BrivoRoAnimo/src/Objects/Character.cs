@@ -213,7 +213,10 @@ namespace BrivoRo.Animo.Objects
             // The causer is credited only when this stun starts a new stunned state. Re-stunning a
             // character that is already stunned gives no extra credit.
             if (source != null && !IsStunned)
+            {
                 source.CausedStateChange(this);
+                source.StunnedOther(this);
+            }
 
             // A shorter stun never cuts a longer remaining one. For example, with 7 turns left,
             // Stun(x, 5) leaves 7, while Stun(x, 10) sets 10.

@@ -1570,10 +1570,14 @@ namespace BrivoRo.Animo.Learning.Rewards
 
         /// <summary>
         /// An Item source matches destruction of the source item type. An Intrinsic source matches
-        /// destruction of the target item type. Other sources throw.
+        /// destruction of the target item type, of anything, or of a block. Other sources throw.
         /// </summary>
         private bool EvaluateDestroy(Character character, SimulationEvent simEvent)
         {
+            // A destroyed block is reported apart from destroyed objects.
+            if (Target?.Type == InteractionTargets.Block)
+                return simEvent.Is(EventIds.DestroyedBlock);
+
             if (simEvent.Is(EventIds.DestroyedObject))
             {
                 switch (Source.Type)
@@ -1581,7 +1585,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                     case RewardSources.Item:
                         return simEvent.TargetTypeId == Source.ItemSource;
                     case RewardSources.Intrinsic:
-                        return simEvent.TargetTypeId == Target?.ItemTarget;
+                        return Target?.Type == InteractionTargets.Anything || simEvent.TargetTypeId == Target?.ItemTarget;
                     default:
                         throw new NotSupportedException();
                 }
@@ -1751,12 +1755,12 @@ namespace BrivoRo.Animo.Learning.Rewards
                 }
             }
 
-            // A Character source casts the target directly, and Target.Value is read without a
-            // null check. Any failure throws, and the caller logs it.
+            // A Character source casts the target directly; any failure throws, and the caller
+            // logs it. Without a target the used character is the source's own.
             if (Source.Type == RewardSources.Character)
             {
                 var c = (Character) simEvent.Target;
-                return c.CharacterId == Target.Value.CharacterTarget;
+                return c.CharacterId == (Target?.CharacterTarget ?? Source.CharacterSource);
             }
 
             return false;

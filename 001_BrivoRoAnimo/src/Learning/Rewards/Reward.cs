@@ -127,13 +127,12 @@ namespace BrivoRo.Animo.Learning.Rewards
                     if (!simEvent.Is(EventIds.MovedSelf)) return false;
 
                     var previousPos = simEvent.VectorData;
-                    // Searches for the Character type, so the search may find the agent itself
-                    // when no other agent is nearer.
-                    var previousClosest = character.Grid.FindClosestAt(previousPos, TypeIds.Character);
+                    // The agent itself is left out of the search for the nearest other agent.
+                    var previousClosest = character.Grid.FindClosestAt(previousPos, TypeIds.Character, character);
                     if (previousClosest == null) return false;
 
                     var currentPos = character.Position;
-                    var currentClosest = character.Grid.FindClosestAt(currentPos, TypeIds.Character);
+                    var currentClosest = character.Grid.FindClosestAt(currentPos, TypeIds.Character, character);
                     if (currentClosest == null) return false;
 
                     var previousDist = (previousClosest.Position - previousPos).SqrMagnitude;
@@ -363,8 +362,8 @@ namespace BrivoRo.Animo.Learning.Rewards
                 Tip = "",
                 Evaluate = (Character character, SimulationEvent simEvent, TypeIds targetTypeId) =>
                 {
-                    // Matched against the item still held when the Planted event is evaluated.
-                    return simEvent.Causer == character && simEvent.Is(EventIds.Planted) && character.HeldItem?.TypeId == targetTypeId;
+                    // Matched against the planted item, which the event carries as its target.
+                    return simEvent.Causer == character && simEvent.Is(EventIds.Planted) && simEvent.TargetTypeId == targetTypeId;
                 }
             },
             new Reward()
@@ -376,7 +375,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                 Tip = "",
                 Evaluate = (Character character, SimulationEvent simEvent, TypeIds targetTypeId) =>
                 {
-                    return simEvent.Causer == character && simEvent.Is(EventIds.Ignited) && character.HeldItem?.TypeId == targetTypeId;
+                    return simEvent.Causer == character && simEvent.Is(EventIds.Ignited) && simEvent.TargetTypeId == targetTypeId;
                 }
             },
             new Reward()

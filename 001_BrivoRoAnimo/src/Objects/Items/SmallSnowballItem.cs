@@ -93,6 +93,7 @@ namespace BrivoRo.Animo.Objects.Items
 				{
 					user.UsedItem(this, null);
 					user.HitWithProjectile(this, occupant);
+					user.HitWithSnowball(occupant);
 				}
 			}
 			else
