@@ -72,7 +72,7 @@ namespace BrivoRo.Animo.Tests
         public void ChopperWalksRoundAWallToTheTree()
         {
             var grid = World.Flat(10);
-            var chopper = Heuristic(grid, HeuristicBehaviours.ChopTreesWithAxe, 1, 2);
+            Heuristic(grid, HeuristicBehaviours.ChopTreesWithAxe, 1, 2);
             grid.Place(new AxeItem(), 1, 2);
             Wall(grid, 4, 0, 1, 2, 3, 4, 5, 6);
             var tree = grid.Place(new TreeItem(), 6, 2);

@@ -148,7 +148,7 @@ namespace BrivoRo.Animo.Tests
             var third = grid.Place(new Character(4), 1, 2, Vector3Int.Right);
             events = grid.Step((first, Forward), (second, Forward), (third, Forward));
             foreach (var character in new[] { first, second, third })
-                Assert.Equal(character.Position.Z == 2 && character.Position.X == 2, events.Has(EventIds.MovedSelf, character));
+                Assert.Equal(character.Position == new Vector3Int(2, 0, 2), events.Has(EventIds.MovedSelf, character));
         }
     }
 }
