@@ -58,6 +58,8 @@ namespace BrivoRo.Animo.Tests
             grid.SetWaterHeight(new Vector3Int(3, 0, 1), 2);
             events = grid.Step(walker, Forward);
             Assert.True(Earns(RewardIds.FellInDeepWater, walker, events));
+            Assert.True(Earns(RewardIds.GotFarther, walker, events, TypeIds.Character));
+            Assert.False(Earns(RewardIds.GotCloser, walker, events, TypeIds.Character));
             Assert.False(Earns(RewardIds.FellInDeepWater, other, events));
         }
 

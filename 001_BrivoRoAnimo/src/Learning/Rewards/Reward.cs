@@ -41,13 +41,13 @@ namespace BrivoRo.Animo.Learning.Rewards
                     // For a MovedSelf event VectorData holds the position before the move, while
                     // character.Position is already the position after it.
                     var previousPos = simEvent.VectorData;
-                    var previousClosest = character.Grid.FindClosestAt(previousPos, targetTypeId);
+                    var previousClosest = character.Grid.FindClosestAt(previousPos, targetTypeId, character);
 
                     // With no object of the target type in the grid there is nothing to compare,
                     // so no feedback is given.
                     if (previousClosest == null) return false;
                     var currentPos = character.Position;
-                    var currentClosest = character.Grid.FindClosestAt(currentPos, targetTypeId);
+                    var currentClosest = character.Grid.FindClosestAt(currentPos, targetTypeId, character);
                     if (currentClosest == null) return false;
 
                     // Squared distances are enough to compare which is nearer and avoid a square
@@ -75,11 +75,11 @@ namespace BrivoRo.Animo.Learning.Rewards
                     if (!simEvent.Is(EventIds.MovedSelf)) return false;
 
                     var previousPos = simEvent.VectorData;
-                    var previousClosest = character.Grid.FindClosestAt(previousPos, targetTypeId);
+                    var previousClosest = character.Grid.FindClosestAt(previousPos, targetTypeId, character);
                     if (previousClosest == null) return false;
 
                     var currentPos = character.Position;
-                    var currentClosest = character.Grid.FindClosestAt(currentPos, targetTypeId);
+                    var currentClosest = character.Grid.FindClosestAt(currentPos, targetTypeId, character);
                     if (currentClosest == null) return false;
 
                     var previousDist = (previousClosest.Position - previousPos).SqrMagnitude;
