@@ -165,5 +165,23 @@ namespace BrivoRo.Animo.Tests
             Assert.Equal(new Vector3Int(3, 0, 5), grid.FindClosestGroundMaterial(new Vector3Int(1, 0, 5), GroundMaterials.DeepWater));
             Assert.Null(grid.FindClosestGroundMaterial(new Vector3Int(1, 0, 5), GroundMaterials.ShallowWater));
         }
+
+        [Fact]
+        public void AStepOntoTheGoalIsTheStartAndASearchClimbsRoundACliff()
+        {
+            var grid = World.Flat(5);
+            Assert.Equal(new Vector3Int(2, 0, 2), AStar.GetNextStepTo(grid, new Vector3Int(2, 0, 2), new Vector3Int(2, 0, 2)));
+
+            // (1,2) is two up from the start (1,1), but one up from (2,2), which is reached by (2,1).
+            grid.AddBlockAt(new Vector3Int(2, 0, 1));
+            grid.AddBlockAt(new Vector3Int(2, 0, 2));
+            grid.AddBlockAt(new Vector3Int(1, 0, 2));
+            grid.AddBlockAt(new Vector3Int(1, 0, 2));
+            var search = new VoxelGridSearch();
+            search.Search(grid, new Vector2Int(1, 1), VoxelGridSearch.IsWalkable);
+            var path = new List<Vector2Int>();
+            search.GetPathTo(new Vector2Int(1, 2), path);
+            Assert.Equal(new[] { new Vector2Int(1, 2), new Vector2Int(2, 2), new Vector2Int(2, 1) }, path);
+        }
     }
 }

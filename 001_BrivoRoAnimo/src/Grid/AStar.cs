@@ -126,8 +126,8 @@ namespace BrivoRo.Animo.Grid
 				bool result = GetPathTo(grid, start, end, path.List, check);
 				if (result)
 				{
-					// When the start is the goal the path is empty, and indexing it throws.
-					return path.List[0];
+					// When the start is the goal the path is empty, and the start itself is the step.
+					return path.List.Count > 0 ? path.List[0] : start;
 				}
 				//try to get closer
 				Vector3Int forward = start + Vector3Int.Forward;

@@ -29,6 +29,10 @@ namespace BrivoRo.Animo.Grid
         /// start.
         /// </summary>
         private readonly Dictionary<Vector2Int, Vector2Int> cameFrom = new Dictionary<Vector2Int, Vector2Int>();
+        /// <summary>
+        /// Cells marked visited only through steps that enqueueCheck rejected.
+        /// </summary>
+        private readonly HashSet<Vector2Int> rejected = new HashSet<Vector2Int>();
         private Vector2Int start;
 
         public int VisitedCount
@@ -109,18 +113,15 @@ namespace BrivoRo.Animo.Grid
             isComplete = false;
             frontier.Clear();
             cameFrom.Clear();
+            rejected.Clear();
         }
 
         private void Enqueue(VoxelGrid graph, Vector2Int neighbour, Vector2Int current, System.Func<Vector3Int, Vector3Int, bool> enqueueCheck, System.Func<object, Vector3Int, bool> completionCheck)
         {
-            // A cell is claimed by the first cell that reaches it, which gives breadth-first
-            // shortest paths in steps.
-            if (cameFrom.ContainsKey(neighbour))
+            // A cell is claimed by the first cell that reaches it with an accepted step, which
+            // gives breadth-first shortest paths in steps.
+            if (cameFrom.ContainsKey(neighbour) && !rejected.Contains(neighbour))
                 return;
-
-            // Marked visited before the checks, so a rejected cell is never retried from another
-            // neighbour, yet DidVisit still reports it.
-            cameFrom.Add(neighbour, current);
 
             // Skip enqueue if an "enqueue callback" returned false, evaluating walk events or something else.
             Vector3Int neighbourPos = graph.GetFloorOrZeroHeightPosition(neighbour.ToVector3IntXZ());
@@ -128,7 +129,17 @@ namespace BrivoRo.Animo.Grid
             // flat grid coordinates.
             Vector3Int fromPos = graph.GetFloorOrZeroHeightPosition(current.ToVector3IntXZ());
             if (!enqueueCheck(fromPos, neighbourPos))
+            {
+                // A rejected cell is still marked visited, so a path can end on it (an occupied
+                // goal), but it is not expanded, and an accepted step from another neighbour
+                // claims it later.
+                if (rejected.Add(neighbour))
+                    cameFrom.Add(neighbour, current);
                 return;
+            }
+
+            rejected.Remove(neighbour);
+            cameFrom[neighbour] = current;
 
             // Return a completion "success" if a completion "callback" is provided and returned true.
             if (completionCheck(completionCheckData, neighbourPos))

@@ -13,6 +13,8 @@ namespace BrivoRo.Animo.Tools
         public int VisitedCount => _cameFrom.Count;
         readonly Queue<Vec2Int> _frontier = new Queue<Vec2Int>();
         readonly Dictionary<Vec2Int, Vec2Int> _cameFrom = new Dictionary<Vec2Int, Vec2Int>();
+        // Cells marked visited only through steps that enqueueCheck rejected.
+        readonly HashSet<Vec2Int> _rejected = new HashSet<Vec2Int>();
         bool _isComplete;
         object _completionCheckData;
         Vec2Int _start;
@@ -81,19 +83,25 @@ namespace BrivoRo.Animo.Tools
             
             _frontier.Clear();
             _cameFrom.Clear();
+            _rejected.Clear();
         }
         
         void Enqueue(VoxelGrid graph, Vec2Int neighbour, Vec2Int current, Func<Vec3Int, Vec3Int, bool> enqueueCheck, Func<object, Vec3Int, bool> completionCheck)
         {
-            // A cell is marked visited before enqueueCheck runs. A cell rejected from one side is
-            // therefore never retried from another neighbour, yet DidVisit still reports it.
-            if (_cameFrom.ContainsKey(neighbour)) return;
-            _cameFrom.Add(neighbour, current);
+            // A cell rejected by enqueueCheck is still marked visited, so a path can end on it, but
+            // it is not expanded, and an accepted step from another neighbour claims it later.
+            if (_cameFrom.ContainsKey(neighbour) && !_rejected.Contains(neighbour)) return;
             
             var a = graph.GetSurfacePosition(neighbour);
             var b = graph.GetSurfacePosition(current);
             // Arguments are (from, to) surface positions, matching the IsWalkable signature.
-            if (!enqueueCheck(b, a)) return;
+            if (!enqueueCheck(b, a))
+            {
+                if (_rejected.Add(neighbour)) _cameFrom.Add(neighbour, current);
+                return;
+            }
+            _rejected.Remove(neighbour);
+            _cameFrom[neighbour] = current;
             if (completionCheck(_completionCheckData, a))
             {
                 _isComplete = true;
