@@ -661,7 +661,7 @@ namespace BrivoRo.Animo.Grid
                             z++)
                         {
                             var pos = new Vector3Int(x, 0, z);
-                            if (!CanPlace(TypeIds.Character, pos)) continue;
+                            if (!CanPlace(gridObject, pos)) continue;
 
                             // Check if entity can exist in the adjecent cells.
                             var material = GetGroundMaterialAt(pos);

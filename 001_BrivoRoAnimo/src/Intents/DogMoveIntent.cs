@@ -54,9 +54,10 @@ namespace BrivoRo.Animo.Intents
         protected override void OnValidate()
         {
             base.OnValidate();
-            // Only the first step may be a wait or none when the second runs; the step being
-            // executed must be a real action.
-            if (IntentIndex == 0 && FirstAction is DogObject.Actions.Wait or DogObject.Actions.None)
+            // Only the first step may be a wait, and only when a real second action follows; the
+            // step being executed is never none.
+            if (IntentIndex == 0 && (FirstAction is DogObject.Actions.None ||
+                                     FirstAction is DogObject.Actions.Wait && SecondAction is DogObject.Actions.Wait or DogObject.Actions.None))
                 throw new InvalidIntentException(this, nameof(FirstAction));
             if (IntentIndex == 1 && SecondAction is DogObject.Actions.Wait or DogObject.Actions.None)
                 throw new InvalidIntentException(this, nameof(SecondAction));
@@ -233,11 +234,12 @@ namespace BrivoRo.Animo.Intents
                 foreach (var intent in dogMoveIntents)
                     intentTargetCellDict.Add(intent.Source.Cell, intent);
 
-                // A target cell that no remaining dog occupies has no dependency, so the move runs
-                // at once; this includes turns and waits, whose target is their own cell.
+                // A target cell that no other remaining dog occupies has no dependency, so the move
+                // runs at once; this includes turns and waits, whose target is their own cell.
                 foreach (var intent in dogMoveIntents)
                 {
-                    if (!intentTargetCellDict.TryGetValue(intent.moveTargetCell, out var targetIntent))
+                    if (!intentTargetCellDict.TryGetValue(intent.moveTargetCell, out var targetIntent) ||
+                        targetIntent == intent)
                     {
                         intent.Execute();
                         continue;
@@ -250,9 +252,8 @@ namespace BrivoRo.Animo.Intents
                 using var _legalLoopPool = PooledSet<DogMoveIntent>.Acquire(out var illegalLoopSet);
 
                 CostComparer.CostDict.Clear();
-                // A null cost means the chain reaches a cycle, such as two dogs swapping cells or
-                // a dog turning in place and so depending on itself; such moves are cancelled and
-                // never costed.
+                // A null cost means the chain reaches a cycle, such as two dogs swapping cells;
+                // such moves are cancelled and never costed.
                 foreach (var intentsToTarget in legalIntentDict.Keys)
                 {
                     visitedLegalSet.Clear();

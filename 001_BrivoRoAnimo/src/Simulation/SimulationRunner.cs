@@ -134,11 +134,11 @@ namespace BrivoRo.Animo.Simulation
 					}
 					// Objects the handler reports as affected lose their queued intent and
 					// recalculate it. They only recalculate if that intent was still pending, so
-					// an object already resolved this step does not act twice.
-					// _intentBySource[obj] throws if obj had no intent.
+					// an object already resolved this step, or that queued no intent, is skipped.
 					foreach (GridObject obj in list)
 					{
-						bool flag = RemoveIntent(_intentBySource[obj]);
+						Intent queued;
+						bool flag = _intentBySource.TryGetValue(obj, out queued) && RemoveIntent(queued);
 						if (flag)
 						{
 							TryAddIntent(obj.CalculateIntent());

@@ -94,7 +94,7 @@ namespace BrivoRo.Animo.Tools
         /// </summary>
         public static int NarySize(int value, int radix)
         {
-            return (int)System.Math.Log(value, radix) + 1;
+            return value < radix ? 1 : NarySize(value / radix, radix) + 1;
         }
     }
 }

@@ -120,7 +120,7 @@ namespace BrivoRo.Animo.Tools
                 for (var y = obj.Position.Z - Amount; y <= obj.Position.Z + Amount; y++)
                 {
                     var coord = new Vec2Int(x, y);
-                    if (!grid.CanPlace(TypeIds.Character, new Vec2Int(x, y)))
+                    if (!grid.CanPlace(obj.TypeId, new Vec2Int(x, y)))
                         continue;
                     
                     var material = grid.GetGroundMaterialAt(coord);

@@ -103,7 +103,7 @@ namespace BrivoRo.Animo.Objects.LargeSnowball {
             // the ground beneath it.
             switch (target.Type) {
                 case RewardTargetTypes.ObjectType: {
-                    PooledList<GridObject> pooledCopy = characterObject.Grid.GetObjectsAt(pushIntent.Source.Cell).GetPooledCopy();
+                    using PooledList<GridObject> pooledCopy = characterObject.Grid.GetObjectsAt(pushIntent.Source.Cell).GetPooledCopy();
                     foreach (GridObject gridObject in pooledCopy.List) {
                         // The ball itself is skipped so its own type never satisfies the target.
                         if (gridObject != pushIntent.Source && CheckTarget(gridObject, target)) {

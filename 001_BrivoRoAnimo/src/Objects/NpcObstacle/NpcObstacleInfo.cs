@@ -41,8 +41,8 @@ namespace BrivoRo.Animo.Objects.NpcObstacle
         public override GridObject CreateObject() => new NpcObstacleObject();
 
         /// <summary>
-        /// For the four listed creature types, result becomes true and the method returns false;
-        /// every other type falls back to the base rule.
+        /// The four listed creature types may overlap this obstacle; every other type falls back
+        /// to the base rule.
         /// </summary>
         public override bool CanOverlap(TypeIds b)
         {
@@ -57,7 +57,7 @@ namespace BrivoRo.Animo.Objects.NpcObstacle
                     break;
             }
 
-            return !result && base.CanOverlap(b);
+            return result || base.CanOverlap(b);
         }
     }
 }

@@ -49,12 +49,15 @@ namespace BrivoRo.Animo.Objects.PaintBrush
             RewardTarget target)
         {
             // Only objects collected on the painted cell are checked; a same-colour repaint
-            // collects none.
+            // collects none. New paint on a cell that held no object matches a Nothing target.
             if (intentCausedByCharacter is PaintIntent paintIntent && paintIntent.DidSucceed)
             {
                 foreach (var objOnCell in paintIntent.ObjectsOnPaintedCell)
                     if (CheckTarget(objOnCell, target))
                         return true;
+
+                if (target.Type == RewardTargetTypes.Nothing)
+                    return paintIntent.CreatedPaint != null && paintIntent.ObjectsOnPaintedCell.Count == 0;
             }
 
             return false;

@@ -75,7 +75,7 @@ namespace BrivoRo.Animo.Objects.Torch
 
       public override void OnOverlapEnded(List<Intent> outIntents, GridObject overlappingObject)
       {
-         base.OnOverlapStarted(outIntents, overlappingObject);
+         base.OnOverlapEnded(outIntents, overlappingObject);
 
          // if it's fire, then mark it as such
          if (overlappingObject is FireObject fire)

@@ -97,14 +97,14 @@ namespace BrivoRo.Animo.Learning.Sensors.Grid
                 if (!_sensedObjectGroups.Contains(gridObject.Info.ObjectGroup))
                     continue;
 
-                // The held object is encoded into the same span as the actor, but the state merged
-                // here is the actor's own.
+                // The held object is encoded into the same span as the actor, with its own state
+                // merged in.
                 if (_sensesHeldObject && gridObject is Actor actor && actor.HeldObject != null)
                 {
                     ObservationEncoder.AddObjectTypeObservation(actor.HeldObject, _sensorObservationEncoding, typeSpan);
                     (stateSpan[0], stateSpan[1]) = (
-                        Math.Max(stateSpan[0], gridObject.StateObservation.Item1),
-                        Math.Max(stateSpan[1], gridObject.StateObservation.Item2)
+                        Math.Max(stateSpan[0], actor.HeldObject.StateObservation.Item1),
+                        Math.Max(stateSpan[1], actor.HeldObject.StateObservation.Item2)
                     );
                 }
 

@@ -22,6 +22,9 @@ namespace BrivoRo.Animo.Learning.Sensors.Vector
         public override void GetObservations(CharacterObject character, Span<float> values)
         {
             values.Clear();
+            // A character with no grid observes nothing, so all values stay zero.
+            if (character.Grid == null)
+                return;
             
             // Two values per direction, so Length 8 assumes four unit directions.
             var i = 0;
@@ -33,7 +36,7 @@ namespace BrivoRo.Animo.Learning.Sensors.Vector
                     : 0f;
                 // A cell counts as open only if its surface is within one height step of the
                 // character and holds no occupier; otherwise 1.
-                values[i++] = ((MathHelpers.IsValidYDelta(character.Grid.GetSurfacePosition(absoluteSensedPosition.XZ), character.Position, delta: 1)
+                values[i++] = ((MathHelpers.IsValidYDelta(character.Grid.GetSurfacePosition(absoluteSensedPosition.XZ), character.Position, maxDelta: 1)
                                 && character.Grid.GetObjectAt(absoluteSensedPosition.XZ, obj => obj.Info.IsOccupier) == null)
                     ? 0f
                     : 1f);
