@@ -41,6 +41,7 @@ namespace BrivoRo.Animo.Tests
 
             var events = grid.Step(walker, Forward);
             Assert.True(Earns(RewardIds.GotCloser, walker, events, TypeIds.Tree));
+            Assert.True(Earns(RewardIds.SteppedOnto, walker, events, TypeIds.Axe));
             Assert.True(Earns(RewardIds.MoveCloserToOtherAgents, walker, events));
             Assert.False(Earns(RewardIds.GotFarther, walker, events, TypeIds.Tree));
             Assert.False(Earns(RewardIds.GotCloser, other, events, TypeIds.Tree));
@@ -132,6 +133,21 @@ namespace BrivoRo.Animo.Tests
             grid.Step((walker, Use), (other, Wait));
             Assert.True(chopOther.Evaluate(walker));
             Assert.False(chopTree.Evaluate(walker));
+        }
+
+        [Fact]
+        public void PushOntoRuleEarnsOnItsOwnGround()
+        {
+            var grid = World.Flat();
+            var pusher = grid.Place(new Character(1), 3, 1);
+            grid.Place(new LargeSnowballItem(), 3, 2);
+            var pushOnto = TypeIds.LargeSnowball.GetInteraction(LargeSnowballInteractions.PushOnto);
+            var onGround = Rule(RewardSource.Item(TypeIds.LargeSnowball), pushOnto, RewardTarget.Ground(GroundMaterials.Ground));
+            var intoWater = Rule(RewardSource.Item(TypeIds.LargeSnowball), pushOnto, RewardTarget.Ground(GroundMaterials.DeepWater));
+
+            grid.Step(pusher, Use);
+            Assert.True(onGround.Evaluate(pusher));
+            Assert.False(intoWater.Evaluate(pusher));
         }
 
         [Fact]

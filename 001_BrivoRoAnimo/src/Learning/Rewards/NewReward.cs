@@ -1251,9 +1251,8 @@ namespace BrivoRo.Animo.Learning.Rewards
                 }
                 else if (Target?.Type == InteractionTargets.GroundTargets)
                 {
-                    // This compares the event's ground material with the ground at the new
-                    // position, not with Target.GroundTarget.
-                    return simEvent.GroundTarget == character.Grid.GetGroundMaterialAt(simEvent.Target.Position);
+                    // The ground at the new position must be the target ground.
+                    return Target.Value.GroundTarget == character.Grid.GetGroundMaterialAt(simEvent.Target.Position);
                 }
                 else throw new NotSupportedException();
             }

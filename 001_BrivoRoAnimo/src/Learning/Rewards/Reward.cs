@@ -246,10 +246,8 @@ namespace BrivoRo.Animo.Learning.Rewards
                 Tip="An agent that loves this too much might learn to never move off a block that has the target item.",
                 Evaluate = (Character character, SimulationEvent simEvent, TypeIds targetTypeId) =>
                 {
-                    // Matches against the held item's type, not the item underfoot, so the agent
-                    // must be holding an item of the target type when the SteppedOnto event
-                    // arrives.
-                    return simEvent.Causer == character && simEvent.Is(EventIds.SteppedOnto) && character.HeldItem?.TypeId == targetTypeId;
+                    // Matched against the item stepped onto, which the event carries as its target.
+                    return simEvent.Causer == character && simEvent.Is(EventIds.SteppedOnto) && simEvent.TargetTypeId == targetTypeId;
                 }
             },
             new Reward()
@@ -332,7 +330,7 @@ namespace BrivoRo.Animo.Learning.Rewards
             {
                 Id = RewardIds.CreatedBlock,
                 Label = "making blocks",
-                TargetFilter = (ObjectInfo info)=>info.TypeId == TypeIds.Fire,
+                TargetFilter = (ObjectInfo info)=>info.TypeId == TypeIds.BlockMaker,
                 Description = "The Agent gets feedback every time it creates the target item.",
                 Tip = "The Block Maker allows agents to create blocks.",
                 Evaluate = (Character character, SimulationEvent simEvent, TypeIds targetTypeId) =>
