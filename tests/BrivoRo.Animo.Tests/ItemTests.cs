@@ -94,6 +94,14 @@ namespace BrivoRo.Animo.Tests
             Assert.Equal(new Vector3Int(3, 0, 3), player.Position);
             grid.Step(player, Forward);
             Assert.Equal(new Vector3Int(3, 0, 4), player.Position);
+
+            var batter = grid.Holding(new BatItem(), 2, 4);
+            grid.Step(batter, TurnRight);
+            grid.Step(player, Use);
+            grid.Step(batter, Use);
+            Assert.True(player.IsStunned);
+            grid.RunUntil(() => !player.IsStunned, BatItem.StunDuration + 1);
+            Assert.True(grid.Step(player, Use).Has(EventIds.Used, player, TypeIds.None));
         }
 
         [Fact]
@@ -145,7 +153,8 @@ namespace BrivoRo.Animo.Tests
             grid.Place(new TreeItem(), 3, 3);
 
             var events = grid.Step(thrower, Use);
-            Assert.Equal(BallItem.BallResult.BounceBack, ball.Result);
+            Assert.Equal(BallItem.BallResult.BounceLand, ball.Result);
+            Assert.True(events.Has(EventIds.Threw, thrower));
             Assert.True(events.Has(EventIds.HitWithProjectile, thrower, TypeIds.Tree));
             Assert.Equal(new Vector3Int(3, 0, 2), ball.Position);
 
@@ -300,6 +309,10 @@ namespace BrivoRo.Animo.Tests
             var grid = World.Flat();
             var giver = grid.Holding(new FlowerItem());
             var flower = giver.HeldItem;
+            var walker = grid.Place(new Character(3), 3, 4);
+            grid.Step((giver, Use), (walker, Forward));
+            Assert.Same(flower, giver.ItemUsedThisTurn);
+            Assert.Same(flower, giver.HeldItem);
             var taker = grid.Place(new Character(2), 3, 4);
 
             var events = grid.Step(giver, Use);

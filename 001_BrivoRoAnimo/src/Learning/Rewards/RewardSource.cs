@@ -61,7 +61,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                 switch (Type)
                 {
                     // A None source carries no interactions, so callers get null here; Supports on
-                    // a None source therefore calls Contains on null.
+                    // a None source gives false.
                     case RewardSources.None: return null;
                     // Goes through IntrinsicSource rather than casting Id directly, which repeats
                     // the type check already guaranteed by this case.
@@ -157,6 +157,6 @@ namespace BrivoRo.Animo.Learning.Rewards
         ///     Convenience method to determine if given reward source is capable of handling the given interaction. This is only
         ///     meaningful for <see cref="Interaction"/>s.
         /// </summary>
-        public bool Supports(Interaction interaction) => SupportedInteractions.Contains(interaction);
+        public bool Supports(Interaction interaction) => SupportedInteractions?.Contains(interaction) == true;
     }
 }

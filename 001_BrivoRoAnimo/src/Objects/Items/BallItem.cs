@@ -355,7 +355,7 @@ namespace BrivoRo.Animo.Objects.Items
 			else
 			{
 				Result = Physics.BouncePosition != null
-					? BallResult.BounceBack
+					? BallResult.BounceLand
 					: BallResult.Land;
                 
 				var direction2 = Physics.BouncePosition != null

@@ -140,9 +140,9 @@ namespace BrivoRo.Animo.Objects.Items
                     break;
                 case Results.Gift:
                     var character = Grid.GetObjectAt<Character>(position);
-                    // Rechecked here because the receiver may have grabbed an item after the
-                    // intent was made.
-                    if (character.HeldItem != null) return;
+                    // Rechecked here because the receiver may have moved away or grabbed an item
+                    // after the intent was made.
+                    if (character == null || character.HeldItem != null) return;
                     if (!MathHelpers.IsValidYDelta(user.Position, character.Position, 1)) return;
                     // The flower is released before the receiver grabs it, so it never has two
                     // holders.

@@ -50,12 +50,14 @@ namespace BrivoRo.Animo.Objects.Items
 
         public override bool TryStopUsing(bool willForce)
         {
-            // Before the lock runs out only a forced stop succeeds.
+            // Before the lock runs out only a forced stop succeeds, and it ends the lock, so the
+            // flute can be played again.
             if (RemainingDuration > 0 && !willForce)
             {
                 return false;
             }
 
+            RemainingDuration = 0;
             return base.TryStopUsing(willForce);
         }
 

@@ -85,7 +85,7 @@ namespace BrivoRo.Animo.Objects.Items
                     {
                         // The snow pal was placed but destroyed, reported at the merged ball's old
                         // spot.
-                        user.DestroyedObject(this, oldTransform.Position);
+                        user.DestroyedObject(pal, oldTransform.Position);
                     }
                 }
                 else

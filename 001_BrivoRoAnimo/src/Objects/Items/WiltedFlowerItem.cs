@@ -18,7 +18,8 @@ namespace BrivoRo.Animo.Objects.Items
 	{
 		public override CharacterIntent GetUseIntentHeld(Character user)
 		{
-			// Targets from the flower's own position and direction, not the user's.
+			// A held item's position and direction are its holder's, so this targets the cell
+			// ahead of the user.
 			var result = Intent.GetCharacterIntent(user, 100000, Position + Direction);
 			result.HeldItemUseTarget = result.Positions[0];
 

@@ -518,7 +518,8 @@ namespace BrivoRo.Animo.Objects.NPCs
 
         /// <summary>
         /// Plans up to two steps along the current search. Facing wrong gives turn then move. If
-        /// the path bends after the next cell it gives move then turn. Otherwise it moves twice.
+        /// the path bends after the next cell it gives move then turn. Otherwise it moves twice,
+        /// or once when the goal is the next cell.
         /// </summary>
         private Decision[]? RunMoveDecision(Vector3Int goal)
         {
@@ -537,6 +538,8 @@ namespace BrivoRo.Animo.Objects.NPCs
             }
 
             var really = PathedPosition(goal, 2);
+            // A goal one step away leaves no second cell; the lookup then gives the own position.
+            if (really == Position) return Decide(Decision.MoveForward);
             var dr = really - next;
             dr.Y = 0;
             // Horizontal step directions are compared with Y cleared, so height changes along the
