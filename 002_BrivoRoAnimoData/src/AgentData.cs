@@ -46,15 +46,15 @@ namespace BrivoRo.Animo.Data
             foreach (var kvp in CharacterPoints)
                 availableCharacters.List.Add(kvp);
 
-            // Ascending order, so the lowest point totals come first.
-            availableCharacters.List.Sort((a, b) => a.Value.CompareTo(b.Value));
+            // Descending order, so the highest point totals come first.
+            availableCharacters.List.Sort((a, b) => b.Value.CompareTo(a.Value));
 
             using var availableItems = PooledList<KeyValuePair<TypeIds, int>>.Acquire();
 
             foreach (var kvp in ItemPoints)
                 availableItems.List.Add(kvp);
 
-            availableItems.List.Sort((a, b) => a.Value.CompareTo(b.Value));
+            availableItems.List.Sort((a, b) => b.Value.CompareTo(a.Value));
 
             var numCurrItemsKept = 0;
             var numCurrCharactersKept = 0;
@@ -66,7 +66,7 @@ namespace BrivoRo.Animo.Data
             }
 
             // Keeps one candidate per slot of that type, taken from the front of the sorted order.
-            // Example: 5 items and 2 item slots keep the first 2.
+            // Example: 5 items and 2 item slots keep the 2 with the most points.
             var numItemsNotToKeep = availableItems.List.Count - numCurrItemsKept;
             var numCharactersNotToKeep = availableCharacters.List.Count - numCurrCharactersKept;
 

@@ -112,7 +112,7 @@ namespace BrivoRo.Animo.Tests
             Assert.Equal(10, agent.CharacterPoints[2]);
             Assert.Equal(1, agent.CharacterPoints[3]);
             Assert.Equal(TypeIds.Apple, agent.AffinitySlots[0].ItemType);
-            Assert.Equal(3, agent.AffinitySlots[1].CharacterId);
+            Assert.Equal(2, agent.AffinitySlots[1].CharacterId);
 
             accumulator.OnEpisodeEnded(7);
             agent.AddAndSelectCheckpoint(accumulator.OnCheckpointCreated(2000, 7, "session", Rules()));
