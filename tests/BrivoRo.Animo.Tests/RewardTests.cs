@@ -91,7 +91,7 @@ namespace BrivoRo.Animo.Tests
         }
 
         [Fact]
-        public void RewardsNameWhatWasPlantedIgnitedOrHitWithASnowball()
+        public void RewardsNameWhatWasPlantedIgnitedSprayedOrHit()
         {
             var grid = World.Flat();
             var planter = grid.Holding(new AppleItem(), 1, 1);
@@ -102,10 +102,20 @@ namespace BrivoRo.Animo.Tests
             var firer = grid.Holding(new FireGunItem(), 5, 1);
             grid.Place(new AppleItem(), 5, 2);
             Assert.True(Earns(RewardIds.Ignited, firer, grid.Step(firer, Use), TypeIds.Apple));
+            var sprayer = grid.Holding(new WaterGunItem(), 5, 3);
+            grid.Step(sprayer, TurnAround);
+            Assert.True(Earns(RewardIds.SprayedWaterOn, sprayer, grid.Step(sprayer, Use), TypeIds.Fire));
 
             var thrower = grid.Holding(new SmallSnowballItem(), 1, 4);
             grid.Place(new Character(9), 1, 5);
             Assert.True(Earns(RewardIds.HitWithSnowball, thrower, grid.Step(thrower, Use), TypeIds.Character));
+
+            var batter = grid.Holding(new BatItem(), 3, 4);
+            grid.Place(new TreeItem(), 3, 5);
+            Assert.True(Earns(RewardIds.HitWithBat, batter, grid.Step(batter, Use), TypeIds.Tree));
+            var pitcher = grid.Holding(new BallItem(), 5, 4);
+            grid.Place(new TreeItem(), 5, 6);
+            Assert.True(Earns(RewardIds.HitWithBall, pitcher, grid.Step(pitcher, Use), TypeIds.Tree));
         }
 
         private static NewReward Rule(RewardSource source, Interaction interaction, RewardTarget? target = null, RewardAmounts amount = RewardAmounts.Plus1)

@@ -385,7 +385,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                 Tip = "",
                 Evaluate = (Character character, SimulationEvent simEvent, TypeIds targetTypeId) =>
                 {
-                    return simEvent.Causer == character && simEvent.Is(EventIds.HitWithBat) && character.HeldItem?.TypeId == targetTypeId;
+                    return simEvent.Causer == character && simEvent.Is(EventIds.HitWithBat) && simEvent.TargetTypeId == targetTypeId;
                 }
             },
             new Reward()
@@ -397,7 +397,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                 Tip = "",
                 Evaluate = (Character character, SimulationEvent simEvent, TypeIds targetTypeId) =>
                 {
-                    return simEvent.Causer == character && simEvent.Is(EventIds.SprayedWaterOn) && character.HeldItem?.TypeId == targetTypeId;
+                    return simEvent.Causer == character && simEvent.Is(EventIds.SprayedWaterOn) && simEvent.TargetTypeId == targetTypeId;
                 }
             },
             new Reward()
@@ -433,9 +433,10 @@ namespace BrivoRo.Animo.Learning.Rewards
                 Tip = "",
                 Evaluate = (Character character, SimulationEvent simEvent, TypeIds targetTypeId) =>
                 {
-                    // Listens for HitWithProjectile and matches the item used this turn against
-                    // the target type.
-                    return simEvent.Causer == character && simEvent.Is(EventIds.HitWithProjectile) && character.ItemUsedThisTurn?.TypeId == targetTypeId;
+                    // Listens for HitWithProjectile from a ball used this turn and matches what it
+                    // hit against the target type.
+                    return simEvent.Causer == character && simEvent.Is(EventIds.HitWithProjectile)
+                    && character.ItemUsedThisTurn?.TypeId == TypeIds.Ball && simEvent.TargetTypeId == targetTypeId;
                 }
             },
             new Reward()
