@@ -212,20 +212,20 @@ namespace BrivoRo.Animo.Grid
             var diff = Position - source.Position;
             // Pushes one cell away from the source on each axis, e.g. a source at (3,0,5) and the
             // object at (4,0,5) push toward (5,0,5).
-            var sub = diff.ClampBounds(1);
-            var pathed = Position + sub;
-            var pathedFloor = Grid.GetFloorOrZeroHeightPosition(pathed);
+            var step = diff.ClampBounds(1);
+            var pushed = Position + step;
+            var pushedFloor = Grid.GetFloorOrZeroHeightPosition(pushed);
             // A push onto a higher floor is blocked but still reported as handled.
-            if (pathedFloor.Y - Position.Y > 0)
+            if (pushedFloor.Y - Position.Y > 0)
                 return true;
             if (!Info.CanBePushed) return true;
             var oldPosition = Position;
-            var placementResult = Grid.TryMoveObject(this, pathedFloor, true);
+            var placementResult = Grid.TryMoveObject(this, pushedFloor, true);
             // PushedPosition is recorded for any result except NotPlaced, including destruction.
             if (placementResult != PlacementResults.NotPlaced && this is Item item)
-                item.PushedPosition = pathedFloor;
+                item.PushedPosition = pushedFloor;
             if (placementResult == PlacementResults.Destroyed)
-                causer.DestroyedObject(this, pathedFloor);
+                causer.DestroyedObject(this, pushedFloor);
             if (placementResult == PlacementResults.Placed)
                 causer.MovedObject(this, oldPosition);
             return true;
@@ -314,15 +314,14 @@ namespace BrivoRo.Animo.Grid
 
         public Vector3Int GetRelativeDirection(Vector3Int absoluteDirection)
         {
-            var absolute = absoluteDirection;
             if (Direction.X == 0 && Direction.Z == 1)
-                return absolute;
+                return absoluteDirection;
             if (Direction.X == 0 && Direction.Z == -1)
-                return -absolute;
+                return -absoluteDirection;
             if (Direction.X == 1 && Direction.Z == 0)
-                return new Vector3Int(-absolute.Z, 0, absolute.X);
+                return new Vector3Int(-absoluteDirection.Z, 0, absoluteDirection.X);
             if (Direction.X == -1 && Direction.Z == 0)
-                return new Vector3Int(absolute.Z, 0, -absolute.X);
+                return new Vector3Int(absoluteDirection.Z, 0, -absoluteDirection.X);
             throw new ArgumentException("Unexpected Rotation");
         }
 

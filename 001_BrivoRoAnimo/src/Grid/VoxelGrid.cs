@@ -452,8 +452,8 @@ namespace BrivoRo.Animo.Grid
                         // Objects at or above the new height are destroyed before any migration.
                         // The list is copied first, so the loop over cell.Objects is not
                         // enumerating the collection Destroy works on.
-                        foreach (var obstacle in cell.Objects)
-                            if (obstacle.Position.Y >= newSize.Y) destroyedGridObjectsPool.List.Add(obstacle);
+                        foreach (var gridObject in cell.Objects)
+                            if (gridObject.Position.Y >= newSize.Y) destroyedGridObjectsPool.List.Add(gridObject);
 
                         foreach (var gridObject in destroyedGridObjectsPool.List) gridObject.Destroy();
                     }
@@ -578,12 +578,12 @@ namespace BrivoRo.Animo.Grid
                     var posY = foundFloor ? pos.Y : -1;
 
                     // This ensures no negatives happen and allows for proper wiggling.
-                    var newPos1 = posY + amount;
+                    var newFloorHeight = posY + amount;
                     
                     
                     // Any result below zero becomes "no floor", so the floor never goes negative,
                     // and a floor stays below MaxHeight, as AddBlockAt keeps it.
-                    SetFloorHeightAtPosition(pos, newPos1 < 0 ? (int?) null : Math.Min(newPos1, MaxHeight - 1));
+                    SetFloorHeightAtPosition(pos, newFloorHeight < 0 ? (int?) null : Math.Min(newFloorHeight, MaxHeight - 1));
                 }
             }
         }
@@ -884,23 +884,23 @@ namespace BrivoRo.Animo.Grid
             cellPosition = cellPosition.WithY(0);
             if (!IsInRange(cellPosition)) return false;
 
-            using (var pooledObstacles = PooledList<GridObject>.Acquire())
+            using (var pooledObjects = PooledList<GridObject>.Acquire())
             using (var pooledGridObjectPlacementPositions = PooledList<Vector3Int>.Acquire())
             {
-                GetObjectsAt(cellPosition, pooledObstacles.List, false);
+                GetObjectsAt(cellPosition, pooledObjects.List, false);
 
-                var pos = GetCellAt(cellPosition);
+                var cell = GetCellAt(cellPosition);
                 // -1 stands for "no floor". Example: going from floor 2 to no floor gives delta
                 // -3, so an object at Y 3 drops to 0. Going from no floor to floor 0 gives delta
                 // +1.
-                var currentFloor = pos.FloorHeight ?? -1;
+                var currentFloor = cell.FloorHeight ?? -1;
                 var newFloor = newFloorHeight ?? -1;
                 var delta = newFloor - currentFloor;
-                var p = Vector3Int.Up * delta;
+                var offset = Vector3Int.Up * delta;
 
-                foreach (var objectAtPosition in pooledObstacles.List)
+                foreach (var objectAtPosition in pooledObjects.List)
                 {
-                    var newObjectPosition = objectAtPosition.Position + p;
+                    var newObjectPosition = objectAtPosition.Position + offset;
 
                     // Put objects that were placed on the floor from moving down
                     if (newObjectPosition.Y < 0) newObjectPosition.Y = 0;
@@ -914,17 +914,17 @@ namespace BrivoRo.Animo.Grid
                     PlaceOff(objectAtPosition); // this removes it from lists, keep references alive first
                 }
 
-                pos.FloorHeight = newFloorHeight;
+                cell.FloorHeight = newFloorHeight;
 
-                var count = pooledObstacles.List.Count;
+                var count = pooledObjects.List.Count;
                 for (var i = 0; i < count; i++)
                 {
-                    var gridObject = pooledObstacles.List[i];
-                    var gridObjectPositions = pooledGridObjectPlacementPositions.List[i];
+                    var gridObject = pooledObjects.List[i];
+                    var gridObjectPosition = pooledGridObjectPlacementPositions.List[i];
 
                     // An object that cannot go back onto its shifted position is destroyed, not
                     // left off-grid.
-                    if (PlaceOn(gridObject, gridObjectPositions) == PlacementResults.NotPlaced)
+                    if (PlaceOn(gridObject, gridObjectPosition) == PlacementResults.NotPlaced)
                     {
                         gridObject.Destroy();
                     }

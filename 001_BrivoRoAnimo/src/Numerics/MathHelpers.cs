@@ -30,16 +30,16 @@ namespace BrivoRo.Animo.Numerics
 		/// Snaps to the dominant axis, checking Z, then X, then Y. Ties favour Z, e.g. (2,0,2)
 		/// gives (0,0,1).
 		/// </summary>
-		public static Vector3Int ToUnitDirection(this Vector3 v1)
+		public static Vector3Int ToUnitDirection(this Vector3 v)
 		{
-			Vector3 v1Abs = Vector3.Abs(v1);
+			Vector3 vAbs = Vector3.Abs(v);
 
-			if (v1Abs.Z >= v1Abs.X && v1Abs.Z >= v1Abs.Y)
-				return new Vector3Int(0, 0, Math.Sign(v1.Z));
-			if (v1Abs.X >= v1Abs.Y && v1Abs.X >= v1Abs.Z)
-				return new Vector3Int(Math.Sign(v1.X), 0, 0);
+			if (vAbs.Z >= vAbs.X && vAbs.Z >= vAbs.Y)
+				return new Vector3Int(0, 0, Math.Sign(v.Z));
+			if (vAbs.X >= vAbs.Y && vAbs.X >= vAbs.Z)
+				return new Vector3Int(Math.Sign(v.X), 0, 0);
 
-			return new Vector3Int(0, Math.Sign(v1.Y), 0);
+			return new Vector3Int(0, Math.Sign(v.Y), 0);
 		}
 
 		/// <summary>

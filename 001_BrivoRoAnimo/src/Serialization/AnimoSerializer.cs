@@ -32,8 +32,7 @@ namespace BrivoRo.Animo.Serialization
 
         public static DelayedReferenceValueProvider GetFor(MemberInfo member)
         {
-            var result = Cache.GetValue(member, mi => new DelayedReferenceValueProvider(mi));
-            return result;
+            return Cache.GetValue(member, mi => new DelayedReferenceValueProvider(mi));
         }
 
         /// <summary>
@@ -50,15 +49,15 @@ namespace BrivoRo.Animo.Serialization
                     case FieldInfo fi: fi.SetValue(target, null); break;
                 }
                 
-            } else if (guidContextTuple is ValueTuple<Guid, GridContext> t) 
+            } else if (guidContextTuple is ValueTuple<Guid, GridContext> reference) 
             {
-                (t.Item2).AddReference(t.Item1, _member, target);
+                reference.Item2.AddReference(reference.Item1, _member, target);
             }
-            else if (guidContextTuple is ValueTuple<Guid[], GridContext> t2)
+            else if (guidContextTuple is ValueTuple<Guid[], GridContext> references)
             {
-                (t2.Item2).AddReference(t2.Item1, _member, target);
+                references.Item2.AddReference(references.Item1, _member, target);
             }
-            else throw new System.NotSupportedException("expected tuple");
+            else throw new NotSupportedException("expected tuple");
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Objects;
-using BrivoRo.Animo.Tools;
 
 namespace BrivoRo.Animo.Simulation
 {
@@ -11,10 +10,8 @@ namespace BrivoRo.Animo.Simulation
 	{
 		public bool IsMet(VoxelGrid grid, int stepCount)
 		{
-			int? stepLimit = StepLimit;
-			int num = stepCount;
 			// A null limit never ends the run. A limit of 5 ends it once stepCount reaches 5.
-			if ((stepLimit.GetValueOrDefault() <= num) & (stepLimit != null))
+			if (StepLimit <= stepCount)
 			{
 				return true;
 			}
@@ -29,16 +26,16 @@ namespace BrivoRo.Animo.Simulation
 			// With no characters at all, this also counts as met.
 			if (NeedsCharacters)
 			{
-				bool flag = false;
+				bool anyOutOfDeepWater = false;
 				foreach (Character character in grid.Characters)
 				{
 					if (!character.IsInDeepWater)
 					{
-						flag = true;
+						anyOutOfDeepWater = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!anyOutOfDeepWater)
 				{
 					return true;
 				}
@@ -53,12 +50,9 @@ namespace BrivoRo.Animo.Simulation
 			{
 				StepLimit = null;
 			}
-			using (PooledList<TypeIds> pooledList = PooledList<TypeIds>.Acquire())
-			{
-				// Required types already absent at validation are dropped, so they cannot end the
-				// run immediately.
-				RequiredItems.RemoveWhere((TypeIds it) => grid.GetObjects(it, null) == 0);
-			}
+			// Required types already absent at validation are dropped, so they cannot end the
+			// run immediately.
+			RequiredItems.RemoveWhere((TypeIds it) => grid.GetObjects(it) == 0);
 		}
 
 		[JsonProperty]

@@ -31,13 +31,13 @@ namespace BrivoRo.Animo.Simulation
 		{
 			using (PooledList<GridObject> pooledList = PooledList<GridObject>.Acquire())
 			{
-				List<GridObject> list = pooledList.List;
-				_grid.GetObjects(list, null);
+				List<GridObject> objects = pooledList.List;
+				_grid.GetObjects(objects);
 				// Characters come first, then items, then resolutions, then everything else.
 				// Within a priority bucket the intents are queued in this order, and then run in
 				// that order.
-				list.Sort(new Comparison<GridObject>(PrioritySorter));
-				foreach (GridObject gridObject in list)
+				objects.Sort(PrioritySorter);
+				foreach (GridObject gridObject in objects)
 				{
 					if (!gridObject.IsDestroyed)
 					{
@@ -46,11 +46,11 @@ namespace BrivoRo.Animo.Simulation
 						gridObject.Reset();
 					}
 				}
-				foreach (GridObject gridObject2 in list)
+				foreach (GridObject gridObject in objects)
 				{
-					if (!gridObject2.IsDestroyed)
+					if (!gridObject.IsDestroyed)
 					{
-						TryAddIntent(gridObject2.CalculateIntent());
+						TryAddIntent(gridObject.CalculateIntent());
 					}
 				}
 			}
@@ -63,55 +63,55 @@ namespace BrivoRo.Animo.Simulation
 
 		private void PerformSimulationStep()
 		{
-			List<GridObject> list = new List<GridObject>();
+			List<GridObject> affectedObjects = new List<GridObject>();
 			while (_intentBuffer.Count != 0)
 			{
 				// SortedDictionary yields the lowest priority number first, so priority 0 (moves)
 				// resolves before 1000 and 2000.
-				HashSet<Intent> value = _intentBuffer.First<KeyValuePair<int, HashSet<Intent>>>().Value;
+				HashSet<Intent> bucket = _intentBuffer.First().Value;
 				// The bucket is copied because executing or removing intents changes the live set
 				// while this loop runs.
-				_tieCache.AddRange(value);
-				foreach (List<Intent> list2 in _intentsByPosition.Values)
+				_tieCache.AddRange(bucket);
+				foreach (List<Intent> intents in _intentsByPosition.Values)
 				{
-					list2.Clear();
-					_intentListPool.Recycle(list2);
+					intents.Clear();
+					_intentListPool.Recycle(intents);
 				}
 				_intentsByPosition.Clear();
 				foreach (Intent intent in _tieCache)
 				{
-					foreach (Vector3Int key in intent.Positions)
+					foreach (Vector3Int position in intent.Positions)
 					{
-						List<Intent> list3;
-						if (!_intentsByPosition.TryGetValue(key, out list3))
+						List<Intent> intentsAtPosition;
+						if (!_intentsByPosition.TryGetValue(position, out intentsAtPosition))
 						{
-							list3 = _intentListPool.Lease();
-							_intentsByPosition.Add(key, list3);
+							intentsAtPosition = _intentListPool.Lease();
+							_intentsByPosition.Add(position, intentsAtPosition);
 						}
-						list3.Add(intent);
+						intentsAtPosition.Add(intent);
 					}
 				}
 				// Conflicts are recomputed for each intent from the position map built for this
 				// bucket. Two intents that share any cell each see the other as a conflict.
-				foreach (Intent intent2 in _tieCache)
+				foreach (Intent intent in _tieCache)
 				{
 					// An intent that an earlier handler of this bucket removed is disposed and
 					// has no source; it neither acts nor conflicts.
-					if (intent2.Source == null)
+					if (intent.Source == null)
 					{
 						continue;
 					}
 					_conflicts.Clear();
-					foreach (Vector3Int key2 in intent2.Positions)
+					foreach (Vector3Int position in intent.Positions)
 					{
-						List<Intent> list4 = _intentsByPosition[key2];
-						if (list4.Count > 1)
+						List<Intent> intentsAtPosition = _intentsByPosition[position];
+						if (intentsAtPosition.Count > 1)
 						{
-							foreach (Intent intent3 in list4)
+							foreach (Intent other in intentsAtPosition)
 							{
-								if (intent3 != intent2 && intent3.Source != null)
+								if (other != intent && other.Source != null)
 								{
-									_conflicts.Add(intent3);
+									_conflicts.Add(other);
 								}
 							}
 						}
@@ -120,11 +120,11 @@ namespace BrivoRo.Animo.Simulation
 					{
 						if (_conflicts.Count != 0)
 						{
-							intent2.Source.HandleConflict(_conflicts, intent2, list);
+							intent.Source.HandleConflict(_conflicts, intent, affectedObjects);
 						}
 						else
 						{
-							intent2.Source.ExecuteIntent(intent2, list);
+							intent.Source.ExecuteIntent(intent, affectedObjects);
 						}
 					}
 					catch (Exception exception)
@@ -135,19 +135,17 @@ namespace BrivoRo.Animo.Simulation
 					// Objects the handler reports as affected lose their queued intent and
 					// recalculate it. They only recalculate if that intent was still pending, so
 					// an object already resolved this step, or that queued no intent, is skipped.
-					foreach (GridObject obj in list)
+					foreach (GridObject obj in affectedObjects)
 					{
-						Intent queued;
-						bool flag = _intentBySource.TryGetValue(obj, out queued) && RemoveIntent(queued);
-						if (flag)
+						if (_intentBySource.TryGetValue(obj, out Intent queued) && RemoveIntent(queued))
 						{
 							TryAddIntent(obj.CalculateIntent());
 						}
 					}
-					list.Clear();
+					affectedObjects.Clear();
 					// This removal also disposes the intent. If the handler already removed it,
 					// the call simply returns false.
-					RemoveIntent(intent2);
+					RemoveIntent(intent);
 				}
 				_tieCache.Clear();
 			}
@@ -166,13 +164,13 @@ namespace BrivoRo.Animo.Simulation
 			{
 				return;
 			}
-			HashSet<Intent> hashSet;
-			if (!_intentBuffer.TryGetValue(intent.Priority, out hashSet))
+			HashSet<Intent> bucket;
+			if (!_intentBuffer.TryGetValue(intent.Priority, out bucket))
 			{
-				hashSet = _intentSetPool.Lease();
-				_intentBuffer.Add(intent.Priority, hashSet);
+				bucket = _intentSetPool.Lease();
+				_intentBuffer.Add(intent.Priority, bucket);
 			}
-			hashSet.Add(intent);
+			bucket.Add(intent);
 			// Add throws on a second intent from the same source, so each object has at most one
 			// pending intent.
 			_intentBySource.Add(intent.Source, intent);
@@ -180,12 +178,12 @@ namespace BrivoRo.Animo.Simulation
 
 		private bool RemoveIntent(Intent intent)
 		{
-			HashSet<Intent> hashSet;
-			if (!_intentBuffer.TryGetValue(intent.Priority, out hashSet))
+			HashSet<Intent> bucket;
+			if (!_intentBuffer.TryGetValue(intent.Priority, out bucket))
 			{
 				return false;
 			}
-			if (!hashSet.Remove(intent))
+			if (!bucket.Remove(intent))
 			{
 				return false;
 			}
@@ -198,10 +196,10 @@ namespace BrivoRo.Animo.Simulation
 				return false;
 			}
 			// Empty buckets are removed so the outer loop in PerformSimulationStep terminates.
-			if (hashSet.Count == 0)
+			if (bucket.Count == 0)
 			{
 				_intentBuffer.Remove(priority);
-				_intentSetPool.Recycle(hashSet);
+				_intentSetPool.Recycle(bucket);
 			}
 			return true;
 		}

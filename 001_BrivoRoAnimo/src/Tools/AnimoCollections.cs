@@ -49,7 +49,7 @@ namespace BrivoRo.Animo.Tools
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         
-        public static implicit operator ReadOnlyArray<T>(T[] list) => new ReadOnlyArray<T>(list);
+        public static implicit operator ReadOnlyArray<T>(T[] array) => new ReadOnlyArray<T>(array);
 
         /// <summary>
         /// The index starts at -1 so the first MoveNext lands on 0. Reading Current before that, or

@@ -21,17 +21,12 @@ namespace BrivoRo.Animo.Tools
 
 		public T Lease()
 		{
-			T result;
 			// An empty pool falls back to the factory, so Lease never fails for lack of stock.
 			if (pooledObjects.Count == 0)
 			{
-				result = instantiate();
+				return instantiate();
 			}
-			else
-			{
-				result = pooledObjects.Pop();
-			}
-			return result;
+			return pooledObjects.Pop();
 		}
 
 		public void Recycle(T obj)

@@ -76,7 +76,7 @@ namespace BrivoRo.Animo.Tools
         }
         
         public HashSet<T> Set {get; private set; }
-        PooledSet(HashSet<T> list) => Set = list;
+        PooledSet(HashSet<T> set) => Set = set;
         
         public void Dispose()
         {

@@ -31,10 +31,10 @@ namespace BrivoRo.Animo.Simulation.Intents
 
 		public static int GetPriority(Type type)
 		{
-			int result;
-			if (ItemPrioritiesByType.TryGetValue(type, out result))
+			int priority;
+			if (ItemPrioritiesByType.TryGetValue(type, out priority))
 			{
-				return result;
+				return priority;
 			}
 			// Unlisted types get 0, the same as MoveObject, which puts them in the first bucket.
 			return 0;
