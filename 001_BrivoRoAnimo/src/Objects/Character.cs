@@ -456,7 +456,7 @@ namespace BrivoRo.Animo.Objects
             if (hitCharacter != null)
             {
                 // Use intents are created with 2000, grab with 1000 and move with 0.
-                intent = Intent.GetCharacterIntent(this, 2000, hitCharacter.Position);
+                intent = Intent.GetCharacterIntent(this, IntentPriority.UseItem, hitCharacter.Position);
                 // The first intent position is the hit character's cell. It becomes the grid
                 // target that HandleConflict and ExecutionLogic look up again.
                 intent.GridItemUseTarget = intent.Positions[0];
@@ -475,7 +475,7 @@ namespace BrivoRo.Animo.Objects
             }
 
             // Nothing happened.
-            intent = Intent.GetCharacterIntent(this, 2000, Position);
+            intent = Intent.GetCharacterIntent(this, IntentPriority.UseItem, Position);
 
             DidUseFail = true;
             return intent;
@@ -483,7 +483,7 @@ namespace BrivoRo.Animo.Objects
 
         private CharacterIntent GetGrabIntent()
         {
-            var intent = Intent.GetCharacterIntent(this, 1000, Position + Direction);
+            var intent = Intent.GetCharacterIntent(this, IntentPriority.GrabObject, Position + Direction);
             var itemInHand = Grid.GetObjectAt<Item>(Position, true, item => item.Info.IsGrabbable);
             // Grab with empty hands and nothing grabbable underfoot is a failed grab and produces
             // no intent.
@@ -517,7 +517,7 @@ namespace BrivoRo.Animo.Objects
 
             // The intent is placed at the validated target, or at the current position when the
             // move was rejected.
-            var intent = Intent.GetCharacterIntent(this, 0, absoluteMove);
+            var intent = Intent.GetCharacterIntent(this, IntentPriority.MoveObject, absoluteMove);
             intent.RelativeDirectionTarget = adjustedRelativeRotation;
             intent.RelativeMoveTarget = adjustedRelativeMove;
             return intent;

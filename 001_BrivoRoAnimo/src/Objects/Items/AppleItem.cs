@@ -34,7 +34,7 @@ namespace BrivoRo.Animo.Objects.Items
 		private CharacterIntent GetFeedToSalamanderIntent(Character user, Vector3Int position, SalamanderItem salamanderItem)
 		{
 			// Feeding outranks planting (2000 vs 1000), both offset by the item's base priority.
-			const int priority = 2000;
+			const int priority = Constants.IntentPriority.High;
 			var totalPriority = priority + Info.BasePriority;
 			var intent = Intent.GetCharacterIntent(user, totalPriority, position);
 			intent.HeldItemUseTarget = position;
@@ -45,7 +45,7 @@ namespace BrivoRo.Animo.Objects.Items
 
 		private CharacterIntent GetPlantSproutIntent(Character user, Vector3Int position)
 		{
-			const int priority = 1000;
+			const int priority = Constants.IntentPriority.Normal;
 			var totalPriority = priority + Info.BasePriority;
 			var intent = Intent.GetCharacterIntent(user, totalPriority, position);
 			intent.HeldItemUseTarget = position;

@@ -18,7 +18,7 @@ namespace BrivoRo.Animo.Objects.Items
 		{
 			// Random.Next's upper bound is exclusive, hence +1 so 2 apples can occur.
 			var applesToSpawn = Random.Next(ApplesToSpawnMin, ApplesToSpawnMax + 1);
-			const int priority = 1000;
+			const int priority = Constants.IntentPriority.Normal;
 			var totalPriority = priority + Info.BasePriority;
 			var intent = Intent.GetCharacterIntent(user, totalPriority);
 			intent.GridItemUseTarget = Position;

@@ -24,7 +24,7 @@ namespace BrivoRo.Animo.Objects.Items
 		public override CharacterIntent GetUseIntentHeld(Character user)
 		{
 			var position = user.Position + user.Direction;
-			const int priority = 1000;
+			const int priority = Constants.IntentPriority.Normal;
 			var totalPriority = priority + Info.BasePriority;
 			var intent = Intent.GetCharacterIntent(user, totalPriority, position);
 			intent.HeldItemUseTarget = position;

@@ -238,7 +238,7 @@ namespace BrivoRo.Animo.Objects.Items
 		/// </summary>
 		private CharacterIntent GetIntent(Character user, int range)
 		{
-			const int priority = 2000;
+			const int priority = Constants.IntentPriority.High;
 			var totalPriority = priority + Info.BasePriority;
 			var intent = Intent.GetCharacterIntent(user, totalPriority);
 			var positions = intent.Positions;

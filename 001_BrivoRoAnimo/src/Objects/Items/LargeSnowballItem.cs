@@ -34,7 +34,7 @@ namespace BrivoRo.Animo.Objects.Items
             Vector3Int targetPosition = Position + direction;
             LargeSnowballItem existingObj = Grid.GetObjectAt<LargeSnowballItem>(targetPosition);
 
-            int priority = 2000 + Info.BasePriority;
+            int priority = Constants.IntentPriority.High + Info.BasePriority;
             var intent = Intent.GetCharacterIntent((GridObject) user, priority, targetPosition);
             intent.Positions.Add(Position);
             // The snowball already at the target, or null, is carried to StartUsing through

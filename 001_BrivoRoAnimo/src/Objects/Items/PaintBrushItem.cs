@@ -43,7 +43,7 @@ namespace BrivoRo.Animo.Objects.Items
 		{
 			Vector3Int frontPosition = user.Position + user.Direction;
 			// Fixed 1000 offset on the item's base priority when competing with other intents.
-			int priority = 1000 + Info.BasePriority;
+			int priority = Constants.IntentPriority.Normal + Info.BasePriority;
 			CharacterIntent result = Intent.GetCharacterIntent(user, priority, frontPosition);
 			result.HeldItemUseTarget = frontPosition;
 			return result;

@@ -19,7 +19,7 @@ namespace BrivoRo.Animo.Objects.Items
 				return null;
 
 			// The large 100000 offset lets growth win over most competing intents.
-			var intent = Intent.GetIntent(this, Info.BasePriority + 100000, Position);
+			var intent = Intent.GetIntent(this, Info.BasePriority + IntentPriority.NeverConflict, Position);
 			return intent;
 		}
 

@@ -40,7 +40,7 @@ namespace BrivoRo.Animo.Objects.Items
 		public override CharacterIntent GetUseIntentHeld(Character user)
 		{
 			Vector3Int frontPosition = user.Position + user.Direction;
-			int priority = 1000 + Info.BasePriority;
+			int priority = Constants.IntentPriority.Normal + Info.BasePriority;
 			CharacterIntent result = Intent.GetCharacterIntent(user, priority, frontPosition);
 			result.HeldItemUseTarget = frontPosition;
 			return result;

@@ -49,7 +49,7 @@ namespace BrivoRo.Animo.Objects.Items
 		{
 			// The source position is not in Positions yet; the loop appends the first cell in
 			// front.
-			var result = Intent.GetIntent(source, Info.BasePriority + 2000, source.Position);
+			var result = Intent.GetIntent(source, Info.BasePriority + Constants.IntentPriority.High, source.Position);
 
 			for(int i = 1; i <= Range; i++)
 			{

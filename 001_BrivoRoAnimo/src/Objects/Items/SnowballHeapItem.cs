@@ -14,7 +14,7 @@ namespace BrivoRo.Animo.Objects.Items
 	{
 		public override CharacterIntent GetUseIntentGrid(Character user)
 		{
-			CharacterIntent result = Intent.GetCharacterIntent(user, Info.BasePriority + 2000, Position);
+			CharacterIntent result = Intent.GetCharacterIntent(user, Info.BasePriority + Constants.IntentPriority.High, Position);
 			result.GridItemUseTarget = Position;
 			return result;
 		}

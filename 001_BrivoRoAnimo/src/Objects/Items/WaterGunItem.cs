@@ -57,7 +57,7 @@ namespace BrivoRo.Animo.Objects.Items
 			}
 
 			// The zero priority passed above is replaced by a fixed 2000 here.
-			result.Priority = 2000;
+			result.Priority = Constants.IntentPriority.High;
 			result.HeldItemUseTarget = positions[positions.Count - 1];
 			return result;
 		}

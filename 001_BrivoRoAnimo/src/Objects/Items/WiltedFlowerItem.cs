@@ -20,7 +20,7 @@ namespace BrivoRo.Animo.Objects.Items
 		{
 			// A held item's position and direction are its holder's, so this targets the cell
 			// ahead of the user.
-			var result = Intent.GetCharacterIntent(user, 100000, Position + Direction);
+			var result = Intent.GetCharacterIntent(user, IntentPriority.NeverConflict, Position + Direction);
 			result.HeldItemUseTarget = result.Positions[0];
 
 			return result;

@@ -353,7 +353,7 @@ namespace BrivoRo.Animo.Objects.NPCs
                     case Decision.Drop:
                         // Grab and Drop get a much higher priority, so picking up or putting down
                         // on the dog's own cell wins over movement intents for that cell.
-                        intent = Intent.GetIntent(this, Info.BasePriority + 1000, Position);
+                        intent = Intent.GetIntent(this, Info.BasePriority + Constants.IntentPriority.Normal, Position);
                         break;
                 }
 

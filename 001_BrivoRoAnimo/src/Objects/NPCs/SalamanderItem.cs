@@ -111,7 +111,7 @@ namespace BrivoRo.Animo.Objects.NPCs
             {
                 // The +100000 puts an overridden decision above any eat (+1000) or spit (+1000 or
                 // +2000) intent.
-                var intent = Intent.GetIntent(this, this.Info.BasePriority + 100000,
+                var intent = Intent.GetIntent(this, this.Info.BasePriority + IntentPriority.NeverConflict,
                     this.Position);
                 intent.ExecutionInfo = DecisionOverride;
                 return intent;
@@ -127,7 +127,7 @@ namespace BrivoRo.Animo.Objects.NPCs
                 {
                     // If several flowers are adjacent, one is picked at random.
                     var flower = adjacentFlowers.List[Random.Next(adjacentFlowers.List.Count)];
-                    toReturn = Intent.GetIntent(this, this.Info.BasePriority + 1000,
+                    toReturn = Intent.GetIntent(this, this.Info.BasePriority + Constants.IntentPriority.Normal,
                         flower.Position);
                     toReturn.ExecutionInfo = Decision.Eat;
                 }
@@ -158,7 +158,7 @@ namespace BrivoRo.Animo.Objects.NPCs
                             return null;
 
                         // A fed spit outranks an eat (+1000), while an unfed spit ties with it.
-                        var priority = this.Info.BasePriority + (HasBeenFed ? 2000 : 1000);
+                        var priority = this.Info.BasePriority + (HasBeenFed ? Constants.IntentPriority.High : Constants.IntentPriority.Normal);
                         toReturn = Intent.GetIntent(this, priority, spitPosition);
                         toReturn.ExecutionInfo = Decision.Spit;
                     }

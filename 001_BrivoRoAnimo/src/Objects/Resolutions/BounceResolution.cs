@@ -54,7 +54,7 @@ namespace BrivoRo.Animo.Objects.Resolutions
                 return null;
             }
 
-            return GetIntent(3);
+            return GetIntent(BallItem.BounceRange);
         }
 
         public override void HandleConflict(IEnumerable<Intent> conflicts, Intent intent, List<GridObject> toRecalculate)
@@ -81,7 +81,7 @@ namespace BrivoRo.Animo.Objects.Resolutions
         private Intent GetIntent(int range)
         {
             // The offset of 2000 ranks bounce intents above the ball's own base priority.
-            int priority = 2000 + BasePriority;
+            int priority = Constants.IntentPriority.High + BasePriority;
             Intent intent = Intent.GetIntent(this, priority, Vector3Int.Zero);
 
             intent.Positions.Clear();
