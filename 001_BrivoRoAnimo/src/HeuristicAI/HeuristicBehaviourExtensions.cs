@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Objects;
@@ -320,7 +321,7 @@ namespace BrivoRo.Animo.HeuristicAI
             return actionForLookingAt;
         }
 
-        private static CharacterActions GetActionForPath(Character character, System.Collections.Generic.List<Vector3Int> path)
+        private static CharacterActions GetActionForPath(Character character, List<Vector3Int> path)
         {
             return path.Count <= 0
                     ? CharacterActions.Wait

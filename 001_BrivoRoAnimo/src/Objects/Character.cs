@@ -391,11 +391,11 @@ namespace BrivoRo.Animo.Objects
             if (characterIntent.GridItemUseTarget != null)
             {
                 // A character and a usable item in the same cell can both be used in one turn.
-                var chararacter = Grid.GetObjectAt<Character>(characterIntent.GridItemUseTarget.Value);
-                if (chararacter != null)
+                var character = Grid.GetObjectAt<Character>(characterIntent.GridItemUseTarget.Value);
+                if (character != null)
                 {
-                    CharacterUsedThisTurn = chararacter;
-                    UsedCharacter(chararacter);
+                    CharacterUsedThisTurn = character;
+                    UsedCharacter(character);
                 }
 
                 var hitItem = Grid.GetObjectAt<Item>(characterIntent.GridItemUseTarget.Value, true, item => item.Info.IsUsableOnGrid);

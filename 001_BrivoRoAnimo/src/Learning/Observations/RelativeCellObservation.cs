@@ -73,7 +73,7 @@ namespace BrivoRo.Animo.Learning.Observations
                 {
                     // An item held by an agent in this cell is listed with the cell's objects, so
                     // its flags show in the cell's item block.
-                    outObjects.Add(item as GridObject);
+                    outObjects.Add(item);
                 }
             }
         }

@@ -522,15 +522,15 @@ namespace BrivoRo.Animo.Learning.Rewards
 
         /// <summary>
         /// Returns Empty for RewardIds.None, the matching catalogue entry otherwise, and null for
-        /// an id that has no entry, since TryGetValue leaves ret at its default.
+        /// an id that has no entry, since TryGetValue leaves reward at its default.
         /// </summary>
         public static Reward GetReward(RewardIds functionId)
         {
             // Checked first because Empty is absent from RewardsById, so a lookup of None would
             // otherwise yield null.
             if (functionId == Empty.Id) return Empty;
-            RewardsById.TryGetValue(functionId, out var ret);
-            return ret;
+            RewardsById.TryGetValue(functionId, out var reward);
+            return reward;
         }
     }
 }

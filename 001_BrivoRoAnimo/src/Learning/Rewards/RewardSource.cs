@@ -147,7 +147,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                           RewardSources.Item      => ItemSource,
                           RewardSources.Character => "Character " + CharacterSource,
                           _                       => string.Empty
-                      } as object;
+                      };
 
             // Prints as "Type:value" with no space, e.g. "Character:Character 7".
             return $"{Type}:{rhs}";

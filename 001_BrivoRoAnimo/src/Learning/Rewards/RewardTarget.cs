@@ -158,7 +158,7 @@ namespace BrivoRo.Animo.Learning.Rewards
                           InteractionTargets.States         => StateTarget,
                           InteractionTargets.Heights        => HeightTarget,
                           _                                 => string.Empty
-                      } as object;
+                      };
 
             // Uses a colon followed by a space, which differs from the RewardSource format; code
             // that parses these strings has to handle both.

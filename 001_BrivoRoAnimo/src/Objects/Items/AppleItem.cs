@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Objects.NPCs;
@@ -52,7 +53,7 @@ namespace BrivoRo.Animo.Objects.Items
 			return intent;
 		}
 
-		public override void StartUsing(Character user, CharacterIntent intent, System.Collections.Generic.List<GridObject> toRecalculate, out bool willContinueUsing)
+		public override void StartUsing(Character user, CharacterIntent intent, List<GridObject> toRecalculate, out bool willContinueUsing)
 		{
 			base.StartUsing(user, intent, toRecalculate, out willContinueUsing);
 
@@ -97,9 +98,9 @@ namespace BrivoRo.Animo.Objects.Items
 			user.Planted(this, position);
 			user.UsedItem(this, position);
 			
-			var position2 = Position;
+			var applePosition = Position;
 			Destroy();
-			user.DestroyedObject(this, position2);
+			user.DestroyedObject(this, applePosition);
 		}
 	}
 }

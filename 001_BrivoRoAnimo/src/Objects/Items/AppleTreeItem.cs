@@ -33,7 +33,7 @@ namespace BrivoRo.Animo.Objects.Items
 			return intent;
 		}
 
-		public override void StartUsing(Character user, CharacterIntent intent, System.Collections.Generic.List<GridObject> toRecalculate, out bool willContinueUsing)
+		public override void StartUsing(Character user, CharacterIntent intent, List<GridObject> toRecalculate, out bool willContinueUsing)
 		{
 			base.StartUsing(user, intent, toRecalculate, out willContinueUsing);
 			

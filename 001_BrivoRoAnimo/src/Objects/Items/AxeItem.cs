@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Simulation.Intents;
@@ -31,7 +32,7 @@ namespace BrivoRo.Animo.Objects.Items
 			return intent;
 		}
 
-		public override void StartUsing(Character user, CharacterIntent intent, System.Collections.Generic.List<GridObject> toRecalculate, out bool willContinueUsing)
+		public override void StartUsing(Character user, CharacterIntent intent, List<GridObject> toRecalculate, out bool willContinueUsing)
 		{
 			var target = intent.Positions[0];
 			// Characters take precedence over items on the target tile; a miss is still reported

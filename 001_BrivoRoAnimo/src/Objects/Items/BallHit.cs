@@ -19,7 +19,7 @@ namespace BrivoRo.Animo.Objects.Items
 		/// Returns true on the first conflicting character holding a bat and aiming a held use;
 		/// remaining conflicts are queued for recalculation.
 		/// </summary>
-		public bool PrepareHit(Intent intent, IEnumerable<Intent> conflicts, System.Collections.Generic.List<GridObject> toRecalculate)
+		public bool PrepareHit(Intent intent, IEnumerable<Intent> conflicts, List<GridObject> toRecalculate)
 		{
 			var physics = (BallItem.BallPhysics)intent.ExecutionInfo;
 			foreach (var conflict in conflicts)
@@ -82,10 +82,10 @@ namespace BrivoRo.Animo.Objects.Items
 			if (physics.PushPosition == null) return;
 
 			var foundBouncePosition = false;
-			foreach (var p in intent.Positions)
+			foreach (var pathPosition in intent.Positions)
 			{
-				if (p == position) foundBouncePosition = true;
-				if (p == physics.PushPosition)
+				if (pathPosition == position) foundBouncePosition = true;
+				if (pathPosition == physics.PushPosition)
 				{
 					break;
 				}

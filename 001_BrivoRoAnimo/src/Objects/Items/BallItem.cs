@@ -63,7 +63,7 @@ namespace BrivoRo.Animo.Objects.Items
 
 		public override CharacterIntent GetUseIntentHeld(Character user)
 		{
-			var result = GetIntent(user, BounceRange);
+			var result = GetIntent(user, ThrowRange);
 			// A throw targets the first tile of its path.
 			result.HeldItemUseTarget = result.Positions[0];
 			return result;
@@ -76,7 +76,7 @@ namespace BrivoRo.Animo.Objects.Items
 			return result;
 		}
 
-		public override void HandleConflictUse(Character user, CharacterIntent intent, IEnumerable<Intent> conflicts, System.Collections.Generic.List<GridObject> toRecalculate, out bool willContinueUsing)
+		public override void HandleConflictUse(Character user, CharacterIntent intent, IEnumerable<Intent> conflicts, List<GridObject> toRecalculate, out bool willContinueUsing)
 		{
 			willContinueUsing = false;
 			if (Hit.PrepareHit(intent, conflicts, toRecalculate))
@@ -85,7 +85,7 @@ namespace BrivoRo.Animo.Objects.Items
 			}
 		}
 
-		public override void StartUsing(Character user, CharacterIntent intent, System.Collections.Generic.List<GridObject> toRecalculate, out bool willContinueUsing)
+		public override void StartUsing(Character user, CharacterIntent intent, List<GridObject> toRecalculate, out bool willContinueUsing)
 		{
 			base.StartUsing(user, intent, toRecalculate, out willContinueUsing);
 			Physics = (BallPhysics)intent.ExecutionInfo;
@@ -172,9 +172,9 @@ namespace BrivoRo.Animo.Objects.Items
 					if (gridObject is Item) source.BouncedOn(this, gridObject);
 				}
 
-				var offset = source.Grid.GetFloorOrZeroHeightPosition(physics.BouncePosition.Value);
+				var floorPosition = source.Grid.GetFloorOrZeroHeightPosition(physics.BouncePosition.Value);
 				// Terrain more than one step above the start counts as a hit on the ground itself.
-				if (offset.Y > physics.StartPosition.Y + 1) source.HitWithProjectile(this, offset);
+				if (floorPosition.Y > physics.StartPosition.Y + 1) source.HitWithProjectile(this, floorPosition);
 				source.Grid.GetObjectAt<SnowPalItem>(physics.BouncePosition.Value, true)?.OnReceiveHit(this);
 			}
 
@@ -187,8 +187,8 @@ namespace BrivoRo.Animo.Objects.Items
 				// Landing outside the grid is reported as deep water.
 				if (source.Grid.IsInRange(physics.LandPosition.Value))
 				{
-					var groundMaterials = source.Grid.GetGroundMaterialAt(physics.LandPosition.Value);
-					source.Landed(this, groundMaterials);
+					var groundMaterial = source.Grid.GetGroundMaterialAt(physics.LandPosition.Value);
+					source.Landed(this, groundMaterial);
 				}
 				else
 				{
@@ -345,8 +345,8 @@ namespace BrivoRo.Animo.Objects.Items
 				Result = BallResult.BounceFirst;
 				Grid.PlaceOff(this);
 				// The flight direction is reduced to a unit step from the start to the air tile.
-				var landPosition = (Physics.AirPosition.Value - Physics.StartPosition).ToUnitDirection();
-				CreateBounceResolution(landPosition, Physics.AirPosition.Value);
+				var flightDirection = (Physics.AirPosition.Value - Physics.StartPosition).ToUnitDirection();
+				CreateBounceResolution(flightDirection, Physics.AirPosition.Value);
 			}
 			else if (Physics.LandPosition.Value == WasUsedBy.Position)
 			{
@@ -358,11 +358,11 @@ namespace BrivoRo.Animo.Objects.Items
 					? BallResult.BounceLand
 					: BallResult.Land;
                 
-				var direction2 = Physics.BouncePosition != null
+				var direction = Physics.BouncePosition != null
 					? Physics.LandPosition.Value - Physics.BouncePosition.Value
 					: Physics.LandPosition.Value - Physics.StartPosition;
                 
-				var transform = new GridTransform(Physics.LandPosition.Value, direction2);
+				var transform = new GridTransform(Physics.LandPosition.Value, direction);
 				if (Grid.IsInRange(Physics.LandPosition.Value))
 				{
 					if (isOnGrid)

@@ -48,12 +48,12 @@ namespace BrivoRo.Animo.Objects.Items
             // Material, character and character state are read before the block is added, so the
             // changes it causes can be reported afterwards.
             var originalMaterial = Grid.GetGroundMaterialAt(position);
-            var initialObject = Grid.GetObjectAt<Character>(position);
-            var originalState = initialObject?.State;
+            var initialCharacter = Grid.GetObjectAt<Character>(position);
+            var originalState = initialCharacter?.State;
 
-            using (var pl = PooledList<GridObject>.Acquire())
+            using (var pooledObjects = PooledList<GridObject>.Acquire())
             {
-                Grid.GetObjectsAt(position, pl.List);
+                Grid.GetObjectsAt(position, pooledObjects.List);
 
                 Vector3Int floorOrZeroPosition = Grid.GetFloorOrZeroHeightPosition(position);
 
@@ -64,7 +64,7 @@ namespace BrivoRo.Animo.Objects.Items
                     // where displaced objects now sit; a block at Y 3 reports Y 4.
                     floorOrZeroPosition.Y += 1;
 
-                    foreach (var obj in pl.List)
+                    foreach (var obj in pooledObjects.List)
                     {
                         user.UsedItem(this, obj, floorOrZeroPosition);
                         if (obj.IsDestroyed)
@@ -75,7 +75,7 @@ namespace BrivoRo.Animo.Objects.Items
 
                     // With no objects on the tile, the use is reported against the empty position
                     // instead.
-                    if (pl.List.Count < 1)
+                    if (pooledObjects.List.Count < 1)
                     {
                         user.UsedItem(this, floorOrZeroPosition, true);
                     }
@@ -84,9 +84,9 @@ namespace BrivoRo.Animo.Objects.Items
 
                     // Credits the user when the new block changed the state of a character that
                     // was standing there.
-                    if (initialObject != null && initialObject.State != originalState)
+                    if (initialCharacter != null && initialCharacter.State != originalState)
                     {
-                        user.CausedStateChange(initialObject);
+                        user.CausedStateChange(initialCharacter);
                     }
                 }
                 else

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Simulation.Intents;
 
@@ -15,7 +16,7 @@ namespace BrivoRo.Animo.Objects.Items
             return intent;
         }
 
-        public override void StartUsing(Character user, CharacterIntent intent, System.Collections.Generic.List<BrivoRo.Animo.Grid.GridObject> toRecalculate, out bool willContinueUsing)
+        public override void StartUsing(Character user, CharacterIntent intent, List<GridObject> toRecalculate, out bool willContinueUsing)
         {
             base.StartUsing(user, intent, toRecalculate, out willContinueUsing);
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Simulation.Intents;
@@ -34,7 +35,7 @@ namespace BrivoRo.Animo.Objects.Items
             return intent;
         }
 
-        public override void ExecuteIntent(Intent intent, System.Collections.Generic.List<GridObject> toRecalculate)
+        public override void ExecuteIntent(Intent intent, List<GridObject> toRecalculate)
         {
             // Stops a fire removed earlier in the same step from acting again.
             if (!IsOnGrid || IsDestroyed) return;
@@ -46,7 +47,7 @@ namespace BrivoRo.Animo.Objects.Items
             if (Intensity <= 0) Destroy();
         }
 
-        public override void HandleConflict(System.Collections.Generic.IEnumerable<Intent> conflicts, Intent intent, System.Collections.Generic.List<GridObject> toRecalculate)
+        public override void HandleConflict(IEnumerable<Intent> conflicts, Intent intent, List<GridObject> toRecalculate)
         {
             ExecuteIntent(intent, toRecalculate);
         }

@@ -161,25 +161,25 @@ namespace BrivoRo.Animo.Objects.Items
             if (WiltTimer < WiltDelay) return false;
 
             var grid = Grid;
-            Item seed = new WiltedFlowerItem();
+            Item wiltedFlower = new WiltedFlowerItem();
             // A held flower is swapped in the holder's hand: release, remove, place off-grid, then
             // grab the wilted one.
             if (IsBeingHeld)
             {
-                var parent = (Character) Holder;
-                parent.ReleaseItem(true);
+                var holder = (Character) Holder;
+                holder.ReleaseItem(true);
 
                 grid.Remove(this);
-                grid.PlaceOff(seed);
-                parent.GrabItem(seed);
-                parent.Wilted(this);
+                grid.PlaceOff(wiltedFlower);
+                holder.GrabItem(wiltedFlower);
+                holder.Wilted(this);
             }
             else
             {
                 // Transform is read before removal, which takes the flower off the grid.
-                var pos = Transform;
+                var oldTransform = Transform;
                 grid.Remove(this);
-                grid.PlaceOn(seed, pos);
+                grid.PlaceOn(wiltedFlower, oldTransform);
                 DidCreateSeed = true;
             }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Learning.Rewards;
 using BrivoRo.Animo.Numerics;
@@ -27,7 +28,7 @@ namespace BrivoRo.Animo.Objects.Items
             return intent;
         }
 
-        public override void StartUsing(Character user, CharacterIntent intent, System.Collections.Generic.List<BrivoRo.Animo.Grid.GridObject> toRecalculate, out bool willContinueUsing)
+        public override void StartUsing(Character user, CharacterIntent intent, List<GridObject> toRecalculate, out bool willContinueUsing)
         {
             base.StartUsing(user, intent, toRecalculate, out willContinueUsing);
 
@@ -39,14 +40,14 @@ namespace BrivoRo.Animo.Objects.Items
             if (!Grid.CanPlace(TypeIds.PlantedFlowerSeed, target)) return;
             if (!MathHelpers.IsValidYDelta(user.Position, target, 1)) return;
 
-            Item fSeed = new PlantedFlowerSeedItem
+            Item plantedSeed = new PlantedFlowerSeedItem
             {
                 VariantId = VariantId
             };
 
-            if (Grid.PlaceOn(fSeed, target) != PlacementResults.Placed) return;
+            if (Grid.PlaceOn(plantedSeed, target) != PlacementResults.Placed) return;
 
-            user.CreatedObject(fSeed);
+            user.CreatedObject(plantedSeed);
 
             // WasPlanted and the reports happen only after placement succeeds.
             WasPlanted = true;

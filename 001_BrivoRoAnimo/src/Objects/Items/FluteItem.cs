@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
 using BrivoRo.Animo.Simulation.Intents;
@@ -27,7 +28,7 @@ namespace BrivoRo.Animo.Objects.Items
             return intent;
         }
 
-        public override void StartUsing(Character user, CharacterIntent intent, System.Collections.Generic.List<GridObject> toRecalculate, out bool willContinueUsing)
+        public override void StartUsing(Character user, CharacterIntent intent, List<GridObject> toRecalculate, out bool willContinueUsing)
         {
             base.StartUsing(user, intent, toRecalculate, out willContinueUsing);
 
@@ -42,7 +43,7 @@ namespace BrivoRo.Animo.Objects.Items
             user.UsedItem(this);
         }
 
-        public override void ContinueUsing(System.Collections.Generic.List<GridObject> toRecalculate)
+        public override void ContinueUsing(List<GridObject> toRecalculate)
         {
             base.ContinueUsing(toRecalculate);
             RemainingDuration--;

@@ -35,7 +35,7 @@ namespace BrivoRo.Animo.Objects.Items
             LargeSnowballItem existingObj = Grid.GetObjectAt<LargeSnowballItem>(targetPosition);
 
             int priority = Constants.IntentPriority.High + Info.BasePriority;
-            var intent = Intent.GetCharacterIntent((GridObject) user, priority, targetPosition);
+            var intent = Intent.GetCharacterIntent(user, priority, targetPosition);
             intent.Positions.Add(Position);
             // The snowball already at the target, or null, is carried to StartUsing through
             // ExecutionInfo.

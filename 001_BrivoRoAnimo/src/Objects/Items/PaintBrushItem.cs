@@ -68,11 +68,11 @@ namespace BrivoRo.Animo.Objects.Items
 			}
 
 			var occupantPaint = Grid.GetObjectAt<PaintItem>(frontPosition);
-			bool hadBlock = false;
+			bool hadPaint = false;
 			if (occupantPaint != null)
 			{
 				// Remembered so the replaced paint can be reported as the used target below.
-				hadBlock = true;
+				hadPaint = true;
 
 				// Nothing to do if the paint is the same
 				if (occupantPaint.GetPaintTypeId() == GetPaintTypeId())
@@ -115,7 +115,7 @@ namespace BrivoRo.Animo.Objects.Items
 				return;
 			}
 			// Reports the destroyed old paint as the target, or null when the cell was bare.
-			user.UsedItem(this, hadBlock ? occupantPaint : null, frontPosition);
+			user.UsedItem(this, hadPaint ? occupantPaint : null, frontPosition);
 			user.CreatedObject(paintItem, frontPosition);
 			DidCreatePaint = true;
 

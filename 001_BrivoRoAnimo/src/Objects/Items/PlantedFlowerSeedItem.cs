@@ -38,12 +38,12 @@ namespace BrivoRo.Animo.Objects.Items
 
 		public void Grow()
 		{
-			Item result = new FlowerItem();
+			Item flower = new FlowerItem();
 			// Grid and Position are read first, because Destroy comes before PlaceOn.
 			VoxelGrid grid = Grid;
 			Vector3Int position = Position;
 			Destroy();
-			grid.PlaceOn(result, position);
+			grid.PlaceOn(flower, position);
 		}
 
 		public override bool OnSplashed(GridObject source, Character causer)

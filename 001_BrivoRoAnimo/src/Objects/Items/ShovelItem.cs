@@ -53,9 +53,9 @@ namespace BrivoRo.Animo.Objects.Items
 			Vector3Int frontPosition = intent.Positions[0];
 
 			// Charge character objects
-			Character charged = Grid.GetObjectAt<Character>(frontPosition);
+			Character character = Grid.GetObjectAt<Character>(frontPosition);
 			// Saved so a state change of a character caused by the dig can be credited.
-			CharacterStates? previousState = charged?.State;
+			CharacterStates? previousState = character?.State;
 
 
 			// Other stuff there
@@ -91,10 +91,10 @@ namespace BrivoRo.Animo.Objects.Items
 					user.DestroyedBlock(groundPosition);
 					DestroyedBlockPosition = groundPosition;
 
-					// Compares against the default state when no character was there, but charged
+					// Compares against the default state when no character was there, but character
 					// is null in that case anyway.
-					if (charged != null && charged.State != previousState.GetValueOrDefault())
-						user.CausedStateChange(charged);
+					if (character != null && character.State != previousState.GetValueOrDefault())
+						user.CausedStateChange(character);
 				}
 				else
 				{

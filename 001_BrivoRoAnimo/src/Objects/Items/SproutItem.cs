@@ -56,11 +56,11 @@ namespace BrivoRo.Animo.Objects.Items
 
 		private void Grow()
 		{
-			Item result = new TreeItem {VariantId = VariantId};
+			Item tree = new TreeItem {VariantId = VariantId};
 			VoxelGrid grid = Grid;
 			Vector3Int position = Position;
 			Destroy();
-			grid.PlaceOn(result, position);
+			grid.PlaceOn(tree, position);
 		}
 
 		#endregion

@@ -44,13 +44,13 @@ namespace BrivoRo.Animo.Objects.Items
 
 		private void Grow()
 		{
-			Item result = new AppleTreeItem();
-			result.VariantId = VariantId;
+			Item appleTree = new AppleTreeItem();
+			appleTree.VariantId = VariantId;
 			// Grid and Position are read first, because Destroy comes before PlaceOn.
 			VoxelGrid grid = Grid;
 			Vector3Int position = Position;
 			Destroy();
-			grid.PlaceOn(result, position);
+			grid.PlaceOn(appleTree, position);
 		}
 
 		#endregion

@@ -37,11 +37,11 @@ namespace BrivoRo.Animo.Objects.Items
 		public override bool OnSplashed(GridObject source, Character causer)
 		{
 			base.OnSplashed(source, causer);
-			Item result = new FlowerItem();
+			Item flower = new FlowerItem();
 			VoxelGrid grid = Grid;
 			Vector3Int position = Position;
 			Destroy();
-			grid.PlaceOn(result, position);
+			grid.PlaceOn(flower, position);
 			return true;
 		}
 	}

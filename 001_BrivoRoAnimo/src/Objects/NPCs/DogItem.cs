@@ -329,8 +329,8 @@ namespace BrivoRo.Animo.Objects.NPCs
                 var from = decisions[0] == Decision.MoveForward ? Position + Transform.Forward : Position;
                 // The second step moves along the facing that the first decision leaves, so a turn
                 // first changes which way the second move goes.
-                var dest = TurnDirection(decisions[0]);
-                var to = decisions[1] == Decision.MoveForward ? from + dest : from;
+                var secondDirection = TurnDirection(decisions[0]);
+                var to = decisions[1] == Decision.MoveForward ? from + secondDirection : from;
                 intent = Intent.GetIntent(this, Info.BasePriority, from);
                 intent.Positions.Add(to);
                 intent.ExecutionInfo = decisions;
@@ -406,33 +406,33 @@ namespace BrivoRo.Animo.Objects.NPCs
         {
             if (Random.NextDouble() > MoveRandomlyRotateChance)
             {
-                var rn = Vector3Int.UnitDirectionsXZ[Random.Next(Vector3Int.UnitDirectionsXZ.Length)];
+                var randomDirection = Vector3Int.UnitDirectionsXZ[Random.Next(Vector3Int.UnitDirectionsXZ.Length)];
                 // TurnDecision gives Wait when the random direction is the current facing.
-                return Decide(TurnDecision(rn), Decision.Wait);
+                return Decide(TurnDecision(randomDirection), Decision.Wait);
             }
 
-            var p = Position + Direction;
-            return Grid.HasFloorAt(p)
+            var frontPosition = Position + Direction;
+            return Grid.HasFloorAt(frontPosition)
                 ? Decide(Decision.MoveForward, Decision.Wait)
                 : null;
         }
 
         private Decision[]? PetDecision()
         {
-            Decision[]? rt = null;
+            Decision[]? result = null;
             switch (PetState)
             {
                 case PetStates.Wait:
-                    rt = Decide(Decision.Wait, Decision.Wait);
+                    result = Decide(Decision.Wait, Decision.Wait);
                     break;
                 case PetStates.BeingPet:
                     break;
                 case PetStates.MovingAfterPet:
-                    rt = PetMoveDecision();
+                    result = PetMoveDecision();
                     break;
             }
 
-            return rt;
+            return result;
         }
 
         /// <summary>
@@ -445,11 +445,11 @@ namespace BrivoRo.Animo.Objects.NPCs
             Decision[]? decision = null;
             if (petMoveTarget == null)
             {
-                search.Search(Grid, Position.XZ(), CanMove, (p, n) =>
+                search.Search(Grid, Position.XZ(), CanMove, (origin, cell) =>
                 {
-                    if (Vector3Int.Distance((Vector3Int) p, n) > PetMoveDistance)
+                    if (Vector3Int.Distance((Vector3Int) origin, cell) > PetMoveDistance)
                     {
-                        petMoveTarget = n;
+                        petMoveTarget = cell;
                         return true;
                     }
 
@@ -499,18 +499,18 @@ namespace BrivoRo.Animo.Objects.NPCs
         private Decision[] WalkMoveDecision(Vector3Int goal)
         {
             var next = NextPathedPosition(goal);
-            var dt = next - Position;
-            dt.Y = 0;
+            var step = next - Position;
+            step.Y = 0;
             // A zero horizontal step means there is no path, or the goal is the current cell.
-            if (dt == Vector3Int.Zero)
+            if (step == Vector3Int.Zero)
             {
                 AnimoLogger.Log($"Dog could not find path to {goal}. Current State: {State}. Will wait instead.");
                 return Decide(Decision.Wait, Decision.Wait);
             }
 
-            if (Direction != dt)
+            if (Direction != step)
             {
-                return Decide(TurnDecision(dt));
+                return Decide(TurnDecision(step));
             }
 
             return Decide(Decision.MoveForward);
@@ -524,29 +524,29 @@ namespace BrivoRo.Animo.Objects.NPCs
         private Decision[]? RunMoveDecision(Vector3Int goal)
         {
             var next = NextPathedPosition(goal);
-            var dt = next - Position;
-            dt.Y = 0;
-            if (dt == Vector3Int.Zero)
+            var step = next - Position;
+            step.Y = 0;
+            if (step == Vector3Int.Zero)
             {
                 AnimoLogger.Log($"Dog could not find path to {goal}. Current State: {State}. Will wait instead.");
                 return Decide(Decision.Wait, Decision.Wait);
             }
 
-            if (Direction != dt)
+            if (Direction != step)
             {
-                return Decide(TurnDecision(dt), Decision.MoveForward);
+                return Decide(TurnDecision(step), Decision.MoveForward);
             }
 
-            var really = PathedPosition(goal, 2);
+            var afterNext = PathedPosition(goal, 2);
             // A goal one step away leaves no second cell; the lookup then gives the own position.
-            if (really == Position) return Decide(Decision.MoveForward);
-            var dr = really - next;
-            dr.Y = 0;
+            if (afterNext == Position) return Decide(Decision.MoveForward);
+            var nextStep = afterNext - next;
+            nextStep.Y = 0;
             // Horizontal step directions are compared with Y cleared, so height changes along the
             // path do not count as a bend.
-            if (dt != dr)
+            if (step != nextStep)
             {
-                return Decide(Decision.MoveForward, TurnDecision(dr));
+                return Decide(Decision.MoveForward, TurnDecision(nextStep));
             }
 
             return Decide(Decision.MoveForward, Decision.MoveForward);
@@ -618,10 +618,10 @@ namespace BrivoRo.Animo.Objects.NPCs
             var dist = float.MaxValue;
             foreach (var character in players.List)
             {
-                var dt = Vector2Int.Distance(character.Position.XZ(), Position.XZ());
-                if (dt < dist)
+                var characterDist = Vector2Int.Distance(character.Position.XZ(), Position.XZ());
+                if (characterDist < dist)
                 {
-                    dist = dt;
+                    dist = characterDist;
                     closest = character;
                 }
             }
@@ -710,12 +710,12 @@ namespace BrivoRo.Animo.Objects.NPCs
             if (item is null) return false;
 
             IItem iitem = item;
-            var rt = iitem.TryHold(this);
+            var wasGrabbed = iitem.TryHold(this);
 
-            if (rt)
+            if (wasGrabbed)
                 HeldItem = item;
 
-            return rt;
+            return wasGrabbed;
         }
 
         /// <summary>
@@ -725,10 +725,10 @@ namespace BrivoRo.Animo.Objects.NPCs
         {
             if (HeldItem is null) return false;
             IItem item = HeldItem;
-            var rt = item.TryRelease(placeOff);
-            if (rt)
+            var wasReleased = item.TryRelease(placeOff);
+            if (wasReleased)
                 HeldItem = null;
-            return rt;
+            return wasReleased;
         }
 
         private void ExecuteDecision(Vector3Int position, Decision decision)
@@ -789,11 +789,11 @@ namespace BrivoRo.Animo.Objects.NPCs
         /// <param name="from">src</param>
         private bool IsWalkable(Vector3Int from, Vector3Int to)
         {
-            var has = Grid.HasFloorAt(from);
-            var also = Grid.HasFloorAt(to);
+            var fromHasFloor = Grid.HasFloorAt(from);
+            var toHasFloor = Grid.HasFloorAt(to);
 
             // A step from floor onto a cell with no floor is refused.
-            if (has && !also) return false;
+            if (fromHasFloor && !toHasFloor) return false;
             if (Grid.GetObjectsAt(to, null, filter: o => o.Info.IsOccupier) != 0) return false;
             var delta = to.Y - from.Y;
             // A climb of at most 1 and a drop of at most 3 are allowed.
@@ -842,7 +842,7 @@ namespace BrivoRo.Animo.Objects.NPCs
                 Decision.Wait => Direction,
                 Decision.Grab => Direction,
                 Decision.Drop => Direction,
-                _ => throw new ArgumentOutOfRangeException(nameof(decisions))
+                _ => throw new ArgumentOutOfRangeException(nameof(decision))
             };
         }
 

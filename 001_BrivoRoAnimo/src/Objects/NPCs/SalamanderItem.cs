@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using BrivoRo.Animo.Grid;
 using BrivoRo.Animo.Numerics;
@@ -138,12 +139,12 @@ namespace BrivoRo.Animo.Objects.NPCs
                     {
                         // One random step along X or Z, snapped onto the floor. If there is no
                         // floor there, no intent is made this step.
-                        var targetPostiion = Position + RandomUtils.Pick(Vector3Int.UnitDirectionsXZ).Value;
+                        var targetPosition = Position + RandomUtils.Pick(Vector3Int.UnitDirectionsXZ).Value;
 
-                        if (!Grid.TryGetFloorOrZeroHeight(targetPostiion, out targetPostiion))
+                        if (!Grid.TryGetFloorOrZeroHeight(targetPosition, out targetPosition))
                             return null;
 
-                        toReturn = Intent.GetIntent(this, this.Info.BasePriority, targetPostiion);
+                        toReturn = Intent.GetIntent(this, this.Info.BasePriority, targetPosition);
                         toReturn.ExecutionInfo = Decision.Move;
                     }
                     else
@@ -170,7 +171,7 @@ namespace BrivoRo.Animo.Objects.NPCs
 
 
 
-        public override void ExecuteIntent(Intent intent, System.Collections.Generic.List<GridObject> toRecalculate)
+        public override void ExecuteIntent(Intent intent, List<GridObject> toRecalculate)
         {
             // The facing only changes when the target is in another column, so a same-column
             // target keeps the current facing.
@@ -204,7 +205,7 @@ namespace BrivoRo.Animo.Objects.NPCs
         /// Flowers are appended without clearing the list, so the caller passes an empty pooled
         /// list. The return value equals the number added.
         /// </summary>
-        private int FindAdjacentFlowers(System.Collections.Generic.List<FlowerItem> adjacentFlowers)
+        private int FindAdjacentFlowers(List<FlowerItem> adjacentFlowers)
         {
             var adjacentFlowerCount = 0;
             foreach (var direction in Vector3Int.UnitDirectionsXZ)

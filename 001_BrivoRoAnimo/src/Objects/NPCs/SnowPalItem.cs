@@ -40,7 +40,7 @@ namespace BrivoRo.Animo.Objects.NPCs
         public bool DidWalkFail;
 
         public bool IsDecisionOverriden = false;
-        public SnowPalItem.Decision DecisionOverride;
+        public Decision DecisionOverride;
 
         public Vector3Int OldPosition;
 
@@ -51,7 +51,7 @@ namespace BrivoRo.Animo.Objects.NPCs
 
         public const int DamageToDestroy = 3;
 
-        public SnowPalItem.Decision LatestDecision { get; private set; }
+        public Decision LatestDecision { get; private set; }
 
         public const int ThrowRange = 3;
         [JsonProperty]

@@ -133,7 +133,7 @@ namespace BrivoRo.Animo.Objects.Resolutions
                     Item item = Grid.GetObjectAt<Item>(position, true, it => it.Info.ItemType != ItemTypes.Medium);
                     if (item == null)
                     {
-                        physics.LandPosition = Grid.TryGetFloorOrZeroHeight(position, out Vector3Int p) ? p : (Vector3Int?)null;
+                        physics.LandPosition = Grid.TryGetFloorOrZeroHeight(position, out Vector3Int floorPosition) ? floorPosition : (Vector3Int?)null;
                     }
                     else
                     {

@@ -39,8 +39,8 @@ namespace BrivoRo.Animo.Learning.Observations.Primitives
 
         public override void Perceive(Character character, ObservationBuffer buffer)
         {
-            var c = _count();
-            for (int i = 0; i < c; i++)
+            var count = _count();
+            for (int i = 0; i < count; i++)
             {
                 if (!_perceive(i)) continue;
                 buffer.Write(this, 1);

@@ -32,10 +32,10 @@ namespace BrivoRo.Animo.Learning.Observations.Primitives
             {
                 // Copies the loop index so each lambda keeps its own option index instead of
                 // sharing the loop variable.
-                int ii = index;
+                int optionIndex = index;
                 // Labels are read by the option index, so labels needs at least as many entries as
                 // options.
-                InnerObservations[index] = new BoolObservation(this, c => _value == ii, labels[ii]);
+                InnerObservations[index] = new BoolObservation(this, c => _value == optionIndex, labels[optionIndex]);
             }
         }
     }
