@@ -51,12 +51,12 @@ namespace BrivoRo.Animo.Tools
         /// Ties favour Z, then X, then Y, so (1, 1, 1) gives (0, 0, 1). A zero vector gives (0, 0,
         /// 0) because Math.Sign(0) is 0.
         /// </summary>
-        public static Vec3Int ToUnitDirection(this Vector3 v1)
+        public static Vec3Int ToUnitDirection(this Vector3 v)
         {
-            var v = Vector3.Abs(v1);
-            if (v.Z >= v.X && v.Z >= v.Y) return new Vec3Int(0, 0, Math.Sign(v1.Z));
-            if (v.X >= v.Y && v.X >= v.Z) return new Vec3Int(Math.Sign(v1.X), 0, 0);
-            return new Vec3Int(0, Math.Sign(v1.Y), 0);
+            var vAbs = Vector3.Abs(v);
+            if (vAbs.Z >= vAbs.X && vAbs.Z >= vAbs.Y) return new Vec3Int(0, 0, Math.Sign(v.Z));
+            if (vAbs.X >= vAbs.Y && vAbs.X >= vAbs.Z) return new Vec3Int(Math.Sign(v.X), 0, 0);
+            return new Vec3Int(0, Math.Sign(v.Y), 0);
         }
         
         public static bool IsValidYDelta(this Vec3Int a, Vec3Int b, int maxDelta = 1)

@@ -33,13 +33,13 @@ namespace BrivoRo.Animo.Objects.LargeSnowball {
             if (targetGridObjectClosestToCharacter == null) {
                 return false;
             }
-            // v runs from the ball's current cell to the target and v + d from the cell one step
-            // back along the push, so this holds when the ball now sits closer. E.g. target (5,0),
-            // ball (3,0), d (1,0): 9 > 4.
-            Vec2Int vec2Int = targetGridObjectClosestToCharacter.Cell - pushIntent.Source.Cell;
-            int num = (vec2Int + pushIntent.PushDirection).SqrMagnitude;
-            int num2 = vec2Int.SqrMagnitude;
-            return num > num2;
+            // toTarget runs from the ball's current cell to the target and toTarget + push
+            // direction from the cell one step back along the push, so this holds when the ball
+            // now sits closer. E.g. target (5,0), ball (3,0), push (1,0): 9 > 4.
+            Vec2Int toTarget = targetGridObjectClosestToCharacter.Cell - pushIntent.Source.Cell;
+            int previousDistanceSq = (toTarget + pushIntent.PushDirection).SqrMagnitude;
+            int currentDistanceSq = toTarget.SqrMagnitude;
+            return previousDistanceSq > currentDistanceSq;
         }
     }
     public class PushLargeSnowballAwayReward : TargetedReward {
@@ -67,12 +67,12 @@ namespace BrivoRo.Animo.Objects.LargeSnowball {
                 return false;
             }
             // Mirror of PushTowards: true when the ball now sits farther than from one cell back,
-            // e.g. target (1,0), ball (3,0), d (1,0): v (-2,0), v + d (-1,0), 1 < 4. Equal
-            // distances count for neither.
-            Vec2Int vec2Int = targetGridObjectClosestToCharacter.Cell - pushIntent.Source.Cell;
-            int num = (vec2Int + pushIntent.PushDirection).SqrMagnitude;
-            int num2 = vec2Int.SqrMagnitude;
-            return num < num2;
+            // e.g. target (1,0), ball (3,0), push (1,0): toTarget (-2,0), toTarget + push (-1,0),
+            // 1 < 4. Equal distances count for neither.
+            Vec2Int toTarget = targetGridObjectClosestToCharacter.Cell - pushIntent.Source.Cell;
+            int previousDistanceSq = (toTarget + pushIntent.PushDirection).SqrMagnitude;
+            int currentDistanceSq = toTarget.SqrMagnitude;
+            return previousDistanceSq < currentDistanceSq;
         }
     }
 

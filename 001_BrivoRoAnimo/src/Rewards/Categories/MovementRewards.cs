@@ -76,12 +76,12 @@ namespace BrivoRo.Animo.Rewards.Categories
 
             // The nearest target is looked up after the move, so it may differ from the one that
             // was nearest before it.
-            var target2 = GetTargetGridObjectClosestToCharacter(character, target);
-            if (target2 == null)
+            var closestTarget = GetTargetGridObjectClosestToCharacter(character, target);
+            if (closestTarget == null)
                 return false;
             
-            var originPosition = target2.Cell - moveIntent.OriginTransform.Value.Cell;
-            var endPosition = target2.Cell - moveIntent.Source.Cell;
+            var originPosition = closestTarget.Cell - moveIntent.OriginTransform.Value.Cell;
+            var endPosition = closestTarget.Cell - moveIntent.Source.Cell;
             var originDist = originPosition.SqrMagnitude;
             var endDist = endPosition.SqrMagnitude;
 
@@ -119,12 +119,12 @@ namespace BrivoRo.Animo.Rewards.Categories
             if (character != moveIntent.Source)
                 return false;
 
-            var target2 = GetTargetGridObjectClosestToCharacter(character, target);
-            if (target2 == null)
+            var closestTarget = GetTargetGridObjectClosestToCharacter(character, target);
+            if (closestTarget == null)
                 return false;
             
-            var originPosition = target2.Cell - moveIntent.OriginTransform.Value.Cell;
-            var endPosition = target2.Cell - moveIntent.Source.Cell;
+            var originPosition = closestTarget.Cell - moveIntent.OriginTransform.Value.Cell;
+            var endPosition = closestTarget.Cell - moveIntent.Source.Cell;
             var originDist = originPosition.SqrMagnitude;
             var endDist = endPosition.SqrMagnitude;
 
