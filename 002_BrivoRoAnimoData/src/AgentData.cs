@@ -164,7 +164,7 @@ namespace BrivoRo.Animo.Data
 
                 var target = rewardData.Target?.Type == InteractionTargets.Items ?
                     rewardData.Target?.ItemTarget :
-                    (TypeIds?) null;
+                    null;
 
                 // Old points keep 1/20 of their weight, and mean occurrences per episode times the
                 // absolute scale are added. Example: 40 points, 6 occurrences over 3 episodes,
@@ -199,11 +199,11 @@ namespace BrivoRo.Animo.Data
 
                 int? charSource = rewardData.Source.Type == RewardSources.Character ?
                     rewardData.Source.CharacterSource :
-                    (int?) null;
+                    null;
                 
                 int? charTarget = rewardData.Target?.Type == InteractionTargets.Characters ?
                     rewardData.Target?.CharacterTarget :
-                    (int?) null;
+                    null;
                 
                 if (charSource != null)
                 {
