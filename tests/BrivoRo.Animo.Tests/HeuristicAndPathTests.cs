@@ -12,7 +12,7 @@ using Xunit;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J5 and J13: characters that choose their own actions, and the path finding they rest on.
+    /// Characters that choose their own actions, and the path finding they rest on.
     /// </summary>
     public class HeuristicAndPathTests
     {

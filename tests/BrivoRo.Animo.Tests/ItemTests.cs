@@ -11,7 +11,7 @@ using static BrivoRo.Animo.Objects.CharacterActions;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J3: each item does what its code says when a character uses it or when it acts by itself.
+    /// Each item does what its code says when a character uses it or when it acts by itself.
     /// </summary>
     public class ItemTests
     {

@@ -10,7 +10,7 @@ using static BrivoRo.Animo.Objects.CharacterActions;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J4: the dog, the salamander and the snow pal act by themselves each step.
+    /// The dog, the salamander and the snow pal act by themselves each step.
     /// </summary>
     public class NpcTests
     {

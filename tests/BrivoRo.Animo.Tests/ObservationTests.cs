@@ -12,7 +12,7 @@ using static BrivoRo.Animo.Objects.CharacterActions;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J11: what an agent observes of a world after real steps.
+    /// What an agent observes of a world after real steps.
     /// </summary>
     public class ObservationTests
     {

@@ -13,7 +13,7 @@ using static BrivoRo.Animo.Objects.CharacterActions;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J9 and J10: reward functions and reward rules read the events a step leaves behind.
+    /// Reward functions and reward rules read the events a step leaves behind.
     /// </summary>
     public class RewardTests
     {

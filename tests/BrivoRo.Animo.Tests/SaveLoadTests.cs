@@ -16,7 +16,7 @@ using static BrivoRo.Animo.Objects.CharacterActions;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J8: worlds saved to JSON come back whole, with their references pointing at loaded objects.
+    /// Worlds saved to JSON come back whole, with their references pointing at loaded objects.
     /// </summary>
     public class SaveLoadTests
     {

@@ -9,7 +9,7 @@ using static BrivoRo.Animo.Objects.CharacterActions;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J2: characters act through SimulationRunner.Simulate and report what they did.
+    /// Characters act through SimulationRunner.Simulate and report what they did.
     /// </summary>
     public class StepTests
     {

@@ -10,7 +10,7 @@ using static BrivoRo.Animo.Data.CheckpointData;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J12: what an agent earned, gathered into checkpoints and agent data, and saved.
+    /// What an agent earned, gathered into checkpoints and agent data, and saved.
     /// </summary>
     public class TrainingDataTests
     {

@@ -10,7 +10,7 @@ using static BrivoRo.Animo.Objects.CharacterActions;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J6 and J7: wiggles shake the world within their rules; end conditions end a run.
+    /// Wiggles shake the world within their rules; end conditions end a run.
     /// </summary>
     public class WiggleAndEndTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
-    /// J1: the world, its blocks and water, placement under the overlap rules, queries, resize.
+    /// The world, its blocks and water, placement under the overlap rules, queries, resize.
     /// </summary>
     public class WorldTests
     {
