@@ -87,7 +87,7 @@ namespace BrivoRo.Animo.Objects
                     return false;
                 }
 
-                GridObject agent = Grid.GetObjectAt(Position, false, _ => _ is IAgent);
+                GridObject agent = Grid.GetObjectAt(Position, false, it => it is IAgent);
                 // The agent search can return this item itself if it is an agent, which must not
                 // count as standing on it.
                 return agent != null && agent != this;
@@ -274,7 +274,7 @@ namespace BrivoRo.Animo.Objects
             Holder = (GridObject)newHolder;
             return true;
         }
-        /// <any cref="TryHold(IAgent)"/>
+        /// <inheritdoc cref="TryHold(IAgent)"/>
         bool IItem.TryHold(IAgent newHolder)
         {
             return TryHold(newHolder);
@@ -319,7 +319,7 @@ namespace BrivoRo.Animo.Objects
                 Holder = null;
             return success;
         }
-        /// <any cref="TryRelease(bool)"/>
+        /// <inheritdoc cref="TryRelease(bool)"/>
         bool IItem.TryRelease(bool placeOff)
         {
             return TryRelease(placeOff);
