@@ -40,7 +40,7 @@ namespace BrivoRo.Animo.Objects.Items
 			// Too large a height difference yields no apples and no use report.
 			if (!user.Position.IsValidYDelta(Position)) return;
 			foreach (var position in intent.Positions) SpawnApple(position, user);
-			user.UsedItem(this, (GridObject)null);
+			user.UsedItem(this, null);
 		}
 
 		public override bool OnSlashed(GridObject source, Character causer)

@@ -41,7 +41,7 @@ namespace BrivoRo.Animo.Objects.Items
 			{
 				if (!TryUseOnItem(target, user))
 				{
-					user.UsedItem(this, (GridObject)null);
+					user.UsedItem(this, null);
 				}
 			}
 			

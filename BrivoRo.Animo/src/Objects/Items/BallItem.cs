@@ -101,7 +101,7 @@ namespace BrivoRo.Animo.Objects.Items
 
 			// Fire is applied after the landing or bounce outcome is settled.
 			Physics.FirePositions.ForEach(p => ApplyFire(p, user));
-			user.UsedItem(this, (GridObject)null);
+			user.UsedItem(this, null);
 		}
 
 		public void PrepareFire(BallPhysics physics, Vector3Int position)
