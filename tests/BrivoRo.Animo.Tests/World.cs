@@ -7,6 +7,10 @@ using BrivoRo.Animo.Objects;
 using BrivoRo.Animo.Simulation;
 using BrivoRo.Animo.Simulation.Events;
 
+// The library's pools, searches and random source are shared statics that are not meant for
+// concurrent use, so the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BrivoRo.Animo.Tests
 {
     /// <summary>
