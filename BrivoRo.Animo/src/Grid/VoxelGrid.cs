@@ -890,11 +890,11 @@ namespace BrivoRo.Animo.Grid
                 GetObjectsAt(cellPosition, pooledObjects.List, false);
 
                 var cell = GetCellAt(cellPosition);
-                // -1 stands for "no floor". Example: going from floor 2 to no floor gives delta
-                // -3, so an object at Y 3 drops to 0. Going from no floor to floor 0 gives delta
-                // +1.
-                var currentFloor = cell.FloorHeight ?? -1;
-                var newFloor = newFloorHeight ?? -1;
+                // No floor counts as height 0, where objects on a floorless column stand, so
+                // objects keep to their floor. Example: going from floor 2 to no floor gives delta
+                // -2, so an object at Y 2 drops to 0. Going from no floor to floor 0 leaves it at 0.
+                var currentFloor = cell.FloorHeight ?? 0;
+                var newFloor = newFloorHeight ?? 0;
                 var delta = newFloor - currentFloor;
                 var offset = Vector3Int.Up * delta;
 
